@@ -1,0 +1,9 @@
+namespace footprint
+{
+    /// <summary>
+    /// Declares no members, so instances carry no data.
+    /// </summary>
+    public class ProductDetails
+    {
+    }
+}
