@@ -31,7 +31,7 @@ namespace footprint
         {
             // The base URL is only set here, so this must run before any request, because
             // createClient passes BaseUrl to the platform HTTP manager.
-            BaseUrl = "https://app.sample-host.example/fpv2/";
+            BaseUrl = Environment.GetEnvironmentVariable("FOOTPRINT_API_URL") ?? "https://app.sample-host.example/fpv2/";
             createClient();
             createClient();
         }

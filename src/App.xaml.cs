@@ -3,7 +3,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using footprint.Pages;
 using Newtonsoft.Json;
-using Plugin.FacebookClient;
 using Xamarin.Auth;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

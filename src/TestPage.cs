@@ -5,8 +5,6 @@ using Xamarin.Auth;
 using Xamarin.Auth.Presenters;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Plugin.FacebookClient;
-using FFImageLoading.Forms;
 using footprint.Pages;
 
 namespace footprint

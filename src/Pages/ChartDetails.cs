@@ -46,7 +46,7 @@ namespace footprint.Pages
             };
             title = new Label
             {
-                FontFamily = AppConfig.boldFont,
+                FontFamily = gb.boldFont,
                 FontSize = LayoutTools._h(18),
                 Text = "DATA SUMARY",
                 VerticalTextAlignment = TextAlignment.Center,
@@ -57,7 +57,7 @@ namespace footprint.Pages
                 TextColor = Color.FromHex("#548EC7"),
                 Text = " ",
                 FontSize = LayoutTools._h(11),
-                FontFamily = AppConfig.boldFont
+                FontFamily = gb.boldFont
             };
             closeChart = new Image()
             {

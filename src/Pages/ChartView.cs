@@ -614,7 +614,7 @@ namespace footprint.Pages
             if (!string.IsNullOrEmpty(userHandle))
             {
                 List<SocialAccountData> userData = Storage.getSocialAccountsData();
-                int twIndex = userData.FindIndex(X => X.social_platform == ((int)gb.SocialPlatform.Twitter).ToString());
+                int twIndex = userData.FindIndex(X => X.social_platform == ((int)socialPlatforms.twitter).ToString());
                 if (twIndex >= 0)
                 {
                     userData[twIndex].user_handle = userHandle;

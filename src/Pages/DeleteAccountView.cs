@@ -51,9 +51,9 @@ namespace footprint.Pages
         {
             bg = new RBoxView()
             {
-                BorderRadius = Globals.screenHeight * 2,
-                StartColor = Globals.secondaryColor,
-                EndColor = Globals.mainColor
+                BorderRadius = gb.screenHeight * 2,
+                StartColor = gb.secondaryColor,
+                EndColor = gb.mainColor
             };
 
             close = new Image()
@@ -64,7 +64,7 @@ namespace footprint.Pages
             Title = new Label()
             {
                 Text = "Deleting Account",
-                FontFamily = Globals.boldFont,
+                FontFamily = gb.boldFont,
                 FontSize = _h(15),
                 HorizontalTextAlignment = TextAlignment.Center
             };
@@ -72,7 +72,7 @@ namespace footprint.Pages
             desc = new Label()
             {
                 Text = "By doing this, all your progress, credentials and personal information will be deleted permanently from our system.",
-                FontFamily = Globals.regularFont,
+                FontFamily = gb.regularFont,
                 FontSize = _h(11),
                 HorizontalTextAlignment = TextAlignment.Center
             };
@@ -106,8 +106,8 @@ namespace footprint.Pages
             {
                 Text = "Delete Account",
                 TextColor = Color.White,
-                BackgroundColor = Globals.entryErrorColor,
-                FontFamily = Globals.regularFont,
+                BackgroundColor = gb.entryErrorColor,
+                FontFamily = gb.regularFont,
                 FontSize = _h(11)
             };
 

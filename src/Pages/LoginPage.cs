@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Application = Xamarin.Forms.Application;
 using Font = Xamarin.Forms.Font;
 using Color = Xamarin.Forms.Color;
-using pelvanex;
 namespace footprint.Pages
 {
 	/// <summary>

@@ -48,7 +48,7 @@ namespace footprint.Pages
             bg = new RBoxView()
             {
                 BackgroundColor = Color.FromHex("#6F86D6").MultiplyAlpha(0.7),
-                BorderRadius = Globals.screenHeight * 4,
+                BorderRadius = gb.screenHeight * 4,
                 InputTransparent = true
             };
 
@@ -60,13 +60,13 @@ namespace footprint.Pages
             smallBg = new RBoxView()
             {
                 BackgroundColor = Color.FromHex("FFFFFF"),
-                BorderRadius = Globals.screenHeight * 4
+                BorderRadius = gb.screenHeight * 4
             };
 
             bgPurple = new RBoxView()
             {
                 BackgroundColor = Color.FromHex("6F86D6"),
-                BorderRadius = Globals.screenHeight * 4
+                BorderRadius = gb.screenHeight * 4
             };
 
             profile = new Image()
@@ -118,7 +118,7 @@ namespace footprint.Pages
         {
             this.addChild(button, _w(159), _h(578), _h(56), _h(56));
 
-            this.addChild(bg, Globals.screenWidth / 2 - bgInitialW / 2, _h(578), bgInitialW, bgInitialW);
+            this.addChild(bg, gb.screenWidth / 2 - bgInitialW / 2, _h(578), bgInitialW, bgInitialW);
 
             this.addChild(smallBg, _w(47), _h(525), _w(283), _w(283));
 
@@ -146,7 +146,7 @@ namespace footprint.Pages
             // The backdrop grows until its width is 2.5 screen heights. For example, with a 300
             // unit screen and a 100 unit base, the scale is 7.5 on most platforms, or 2.5 with the
             // iOS base of 300.
-            bgFinalScale = Globals.screenHeight * 2.5 / bgInitialW;
+            bgFinalScale = gb.screenHeight * 2.5 / bgInitialW;
             smallBg.Scale = 0;
 
             // The purple tab and the arrow start 43 scaled units lower and slide up into place

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 
-using FFImageLoading.Forms;
 using Xamarin.Forms;
 
 namespace footprint.Pages
@@ -491,7 +490,7 @@ namespace footprint.Pages
             // dismissal.
             InputTransparent = true;
             // The fade takes twice the normal animation duration.
-            await FadeTo(0, Animations.duration * 2);
+            await this.FadeTo(0, Animations.duration * 2);
             // The view removes itself only when it is hosted directly in a RelativeLayout. With
             // any other parent it stays attached, faded to zero.
             if (Parent is RelativeLayout)

@@ -55,7 +55,7 @@ namespace footprint.Pages
 
             title = new Label()
             {
-                FontFamily = AppConfig.boldFont,
+                FontFamily = gb.boldFont,
                 FontSize = LayoutTools._h(18),
                 Text = "MAKE IT BETTER",
                 VerticalTextAlignment = TextAlignment.Center,
@@ -64,7 +64,7 @@ namespace footprint.Pages
 
             desc = new Label()
             {
-                FontFamily = AppConfig.regularFont,
+                FontFamily = gb.regularFont,
                 FontSize = LayoutTools._h(11),
                 Opacity = 0.6,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -74,7 +74,7 @@ namespace footprint.Pages
 
             freeDays = new Label()
             {
-                FontFamily = AppConfig.boldFont,
+                FontFamily = gb.boldFont,
                 FontSize = LayoutTools._h(12),
                 Opacity = 0.6,
                 Text = Device.RuntimePlatform == "iOS" ? "Only" : "10 days free trial",
@@ -84,7 +84,7 @@ namespace footprint.Pages
 
             price = new Label()
             {
-                FontFamily = AppConfig.boldFont,
+                FontFamily = gb.boldFont,
                 FontSize = LayoutTools._h(30),
                 Text = Device.RuntimePlatform == "iOS" ? "$5.99" : "$0.99",
                 VerticalTextAlignment = TextAlignment.Center,
@@ -93,7 +93,7 @@ namespace footprint.Pages
 
             perMonth = new Label()
             {
-                FontFamily = AppConfig.regularFont,
+                FontFamily = gb.regularFont,
                 FontSize = LayoutTools._h(12),
                 Opacity = 0.6,
                 VerticalTextAlignment = TextAlignment.Start,
@@ -103,7 +103,7 @@ namespace footprint.Pages
 
             cancel = new Label()
             {
-                FontFamily = AppConfig.regularFont,
+                FontFamily = gb.regularFont,
                 FontSize = LayoutTools._h(12),
                 Text = "Cancel",
                 TextColor = Color.DarkGray,
@@ -112,7 +112,7 @@ namespace footprint.Pages
 
             purchaseItem = new Label()
             {
-                FontFamily = AppConfig.blackFont,
+                FontFamily = gb.blackFont,
                 FontSize = LayoutTools._h(12),
                 Text = "Unlock Feature",
                 TextColor = Color.White,
@@ -178,7 +178,7 @@ namespace footprint.Pages
             await Core.overlayVisible(true);
             // The product id must match the one queried in loadDetails, or the purchase targets a
             // different item than the one displayed.
-            bool? result = await Core.PurchaseSubscription(Device.RuntimePlatform == "iOS" ? AppConfig.subscriptionItemIdiOS : AppConfig.subscriptionItemIdAndroid, "payload");
+            bool? result = await Core.PurchaseSubscription(Device.RuntimePlatform == "iOS" ? gb.subscriptionItemIdiOS : gb.subscriptionItemIdAndroid, "payload");
             await Core.overlayVisible(false);
            
             // A null result counts the same as false: the popup stays open and the user can try
@@ -220,7 +220,7 @@ namespace footprint.Pages
             // These overlay calls are not awaited, so the overlay animation can still be running
             // when the product query starts or finishes.
             Core.overlayVisible(true);
-            List<InAppBillingProduct> currentSubscriptionItem = await Core.GetProductDetails(ItemType.Subscription, new string[] { Device.RuntimePlatform == "iOS" ? AppConfig.subscriptionItemIdiOS : AppConfig.subscriptionItemIdAndroid });
+            List<InAppBillingProduct> currentSubscriptionItem = await Core.GetProductDetails(ItemType.Subscription, new string[] { Device.RuntimePlatform == "iOS" ? gb.subscriptionItemIdiOS : gb.subscriptionItemIdAndroid });
             // On a null or empty product list the built-in placeholder title, price and
             // description stay. Only the first product is used.
             if (currentSubscriptionItem != null && currentSubscriptionItem.Count > 0)

@@ -1,6 +1,5 @@
 using Xamarin.Forms;
 using SkiaSharp;
-using footprint.custom;
 
 namespace footprint.Pages
 
@@ -34,7 +33,7 @@ namespace footprint.Pages
                 Text = "",
                 HorizontalTextAlignment = TextAlignment.Start,
                 FontSize = LayoutTools._h(10),
-                FontFamily = AppConfig.regularFont
+                FontFamily = gb.regularFont
             };
             value = new Label()
             {
@@ -43,7 +42,7 @@ namespace footprint.Pages
                 Text = "",
                 HorizontalTextAlignment = TextAlignment.Start,
                 FontSize = LayoutTools._h(10),
-                FontFamily = AppConfig.regularFont
+                FontFamily = gb.regularFont
             };
             variation = new Label()
             {
@@ -52,7 +51,7 @@ namespace footprint.Pages
                 WidthRequest = 100,
                 HorizontalTextAlignment = TextAlignment.Start,
                 FontSize = LayoutTools._h(10),
-                FontFamily = AppConfig.regularFont
+                FontFamily = gb.regularFont
             };
 
             medal = new Image()

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using FFImageLoading.Forms;
 using Xamarin.Forms;
 using System.Collections.Generic;
 

@@ -77,12 +77,12 @@ namespace footprint.Views.Overlays
 
         public async Task animeteIn()
         {
-            await ScaleTo(1, Animations.duration, Easing.CubicOut);
+            await this.ScaleTo(1, Animations.duration, Easing.CubicOut);
         }
 
         public async Task animeteOut()
         {
-            await ScaleTo(0, Animations.duration, Easing.CubicIn);
+            await this.ScaleTo(0, Animations.duration, Easing.CubicIn);
         }
 
         /// <summary>
