@@ -61,6 +61,7 @@ namespace footprint
                 menuOverlay.InputTransparent = true;
             }
             initPageStructure(page, out container, out layout, out popupOverlay, out overlay, menuOverlay);
+            page.Content = container;
         }
 
         /// <summary>
@@ -79,7 +80,6 @@ namespace footprint
                 addChildFitParent(container, menu);
             addChildFitParent(container, popupOverlay);
             addChildFitParent(container, overlay);
-            page.Content = container;
         }
 
         static RelativeLayout newOverlay()

@@ -94,6 +94,15 @@ namespace Phone
         }
     }
 
+    /// <summary>
+    /// A changed measure goes to the native layout pass, as on Android and iOS, which lays the
+    /// element out again at its current bounds: no Forms-side relayout of its parents.
+    /// </summary>
+    class PhoneInvalidator : IPlatformInvalidate
+    {
+        public void Invalidate(VisualElement visualElement) { }
+    }
+
     class PhoneDeviceInfo : DeviceInfo
     {
         public override Size PixelScreenSize => new Size(Platform.ScreenWidth * ScalingFactor, Platform.ScreenHeight * ScalingFactor);
@@ -300,6 +309,7 @@ namespace Phone
             Services = new PhonePlatformServices(Ui);
             Device.PlatformServices = Services;
             Device.Info = new PhoneDeviceInfo();
+            Device.PlatformInvalidator = new PhoneInvalidator();
             Device.SetIdiom(TargetIdiom.Phone);
             DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResources());
             DependencyService.RegisterSingleton<IUtilities>(new Utilities());

@@ -46,6 +46,7 @@ namespace Phone
         readonly Queue<string> answers = new Queue<string>();
         readonly object dialogLock = new object();
         List<Item> lastListing = new List<Item>();
+        readonly HashSet<Page> watched = new HashSet<Page>();
 
         /// <summary>
         /// Starts the app as the platform does: new App(), then OnStart.
@@ -68,7 +69,6 @@ namespace Phone
             {
                 App = new App();
                 enable(App);
-                App.DescendantAdded += (sender, e) => enable(e.Element);
                 App.SendStart();
                 update();
             });
@@ -112,6 +112,9 @@ namespace Phone
             {
                 var covered = shownPage;
                 shownPage = top;
+                if (watched.Add(top))
+                    top.DescendantAdded += (sender, e) => enable(e.Element);
+                enable(top);
                 covered?.SendDisappearing();
                 top.SendAppearing();
             }
@@ -248,9 +251,10 @@ namespace Phone
         /// </summary>
         public Item Find(string target)
         {
-            if (int.TryParse(target, out int n) && n >= 1 && n <= lastListing.Count)
-                return lastListing[n - 1];
-            var items = Items();
+            var items = lastListing.Count > 0 ? lastListing : Items();
+            if (int.TryParse(target, out int n) && n >= 1 && n <= items.Count)
+                return items[n - 1];
+            items = Items();
             return items.LastOrDefault(i => i.Text == target || i.Text == "[" + target + "]")
                 ?? items.LastOrDefault(i => i.Text != null && i.Text.Contains(target))
                 ?? throw new ArgumentException("nothing on screen shows " + target);
