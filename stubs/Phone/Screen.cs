@@ -106,15 +106,17 @@ namespace Phone
             var top = CurrentPage;
             if (top == null)
                 return;
+            if (top != shownPage && watched.Add(top))
+            {
+                top.DescendantAdded += (sender, e) => enable(e.Element);
+                enable(top);
+            }
             if (top.Bounds != screenRect)
                 top.Layout(screenRect);
             if (top != shownPage)
             {
                 var covered = shownPage;
                 shownPage = top;
-                if (watched.Add(top))
-                    top.DescendantAdded += (sender, e) => enable(e.Element);
-                enable(top);
                 covered?.SendDisappearing();
                 top.SendAppearing();
             }
