@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Microsoft.AspNetCore.Builder;
+using Phone;
+using Server;
+using Xunit;
+
+namespace footprint.Tests
+{
+    /// <summary>
+    /// Each test: the server stand-in in-process (one per run, on a free port), a fresh phone data
+    /// folder, and the app started on the phone stand-in when the test asks.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        static readonly object gate = new object();
+        static WebApplication serverApp;
+        protected static FootprintServer server;
+        protected static readonly System.Collections.Concurrent.ConcurrentQueue<string> mails = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        protected readonly System.Collections.Concurrent.ConcurrentQueue<string> printed = new System.Collections.Concurrent.ConcurrentQueue<string>();
+        protected Screen phone;
+        readonly string dataDir = Path.Combine(Path.GetTempPath(), "footprint-test-" + Guid.NewGuid().ToString("N"));
+
+        protected AppTest()
+        {
+            lock (gate)
+            {
+                if (serverApp == null)
+                {
+                    server = new FootprintServer(Path.Combine(AppContext.BaseDirectory, "data")) { Mail = mails.Enqueue };
+                    serverApp = FootprintServer.Create("http://127.0.0.1:0", server);
+                    serverApp.StartAsync().GetAwaiter().GetResult();
+                    Environment.SetEnvironmentVariable("FOOTPRINT_API_URL", serverApp.Urls.First() + "/fpv2/");
+                }
+            }
+            Environment.SetEnvironmentVariable("FOOTPRINT_DATA_DIR", dataDir);
+            Platform.Output = printed.Enqueue;
+        }
+
+        protected Screen start()
+        {
+            return phone = new Screen();
+        }
+
+        /// <summary>
+        /// A new account on the server, made through the app's own API call.
+        /// </summary>
+        protected static Session signedUp(string name = "Ann Lee", string password = "secret1")
+        {
+            Platform.Init();
+            APIServices.initAPIServices();
+            return APIServices.createUser(name, uniqueEmail(), password).GetAwaiter().GetResult().Item1;
+        }
+
+        /// <summary>
+        /// A new account whose session the phone has saved, as after a log in.
+        /// </summary>
+        protected static Session loggedIn(Action<Session> change = null)
+        {
+            var session = signedUp();
+            change?.Invoke(session);
+            Storage.saveSession(session);
+            return session;
+        }
+
+        protected static string uniqueEmail() => "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@mail.example";
+
+        /// <summary>
+        /// Waits until the phone has printed a line holding TEXT.
+        /// </summary>
+        protected string waitPrinted(string text, int milliseconds = 10000)
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            while (clock.ElapsedMilliseconds < milliseconds)
+            {
+                var line = printed.FirstOrDefault(l => l.Contains(text));
+                if (line != null)
+                    return line;
+                Thread.Sleep(50);
+            }
+            return null;
+        }
+
+        protected void seen(string text) => Assert.True(phone.Wait(text) != null, "not on screen: " + text + "\n" + string.Join("\n", phone.Lines()));
+
+        protected void notSeen(string text) => Assert.DoesNotContain(phone.Lines(), l => l.Contains(text));
+
+        public void Dispose()
+        {
+            phone?.Dispose();
+            try { Directory.Delete(dataDir, true); } catch (IOException) { }
+        }
+    }
+}
