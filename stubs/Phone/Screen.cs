@@ -249,7 +249,8 @@ namespace Phone
         }
 
         /// <summary>
-        /// Element N of the last listing, or the topmost one showing TEXT (exactly, else in part).
+        /// Element N of the last listing, or the topmost one showing TEXT (exactly, or a field's
+        /// placeholder, else in part).
         /// </summary>
         public Item Find(string target)
         {
@@ -257,7 +258,7 @@ namespace Phone
             if (int.TryParse(target, out int n) && n >= 1 && n <= items.Count)
                 return items[n - 1];
             items = Items();
-            return items.LastOrDefault(i => i.Text == target || i.Text == "[" + target + "]")
+            return items.LastOrDefault(i => i.Text == target || (i.Element as Entry)?.Placeholder == target)
                 ?? items.LastOrDefault(i => i.Text != null && i.Text.Contains(target))
                 ?? throw new ArgumentException("nothing on screen shows " + target);
         }
@@ -378,7 +379,7 @@ namespace Phone
         {
             var clock = Stopwatch.StartNew();
             int quiet = 0;
-            while (quiet < 5 && clock.ElapsedMilliseconds < 3000)
+            while (quiet < 15 && clock.ElapsedMilliseconds < 3000)
             {
                 Thread.Sleep(20);
                 ui.Invoke(() => { });

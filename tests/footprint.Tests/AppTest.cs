@@ -65,6 +65,49 @@ namespace footprint.Tests
             return session;
         }
 
+        /// <summary>
+        /// Links the account's twitter handle on the server, as the social accounts panel does.
+        /// </summary>
+        protected static void linkTwitter(Session session, string handle = "alice")
+        {
+            APIServices.SetSocialAccounts(session.fp_user_id, new System.Collections.Generic.List<footprint.DataModels.SocialAccountData>
+            {
+                new footprint.DataModels.SocialAccountData { social_platform = "0", user_handle = handle, user_token = "token", account_status = 1 }
+            }).GetAwaiter().GetResult();
+        }
+
+        protected static void pickInterests(Session session, params string[] ids)
+        {
+            APIServices.setCategories(session.fp_user_id, ids).GetAwaiter().GetResult();
+        }
+
+        /// <summary>
+        /// A user with a linked twitter account (sample posts) and three interests, on MainPage.
+        /// </summary>
+        protected Session onMainPage()
+        {
+            var session = loggedIn(s => s.trial_end_date = System.DateTime.Now.AddDays(30).ToString("yyyy-MM-dd HH:mm:ss"));
+            linkTwitter(session);
+            pickInterests(session, "1", "2", "3");
+            start();
+            seen("GOLD");
+            return session;
+        }
+
+        protected void skipOnboarding()
+        {
+            phone.Swipe("SOCIAL MEDIA", "left");
+            phone.Swipe("STATISTICS", "left");
+            phone.Tap("GO");
+            phone.settle();
+        }
+
+        protected void menu(string item)
+        {
+            phone.Tap("menu_icon");
+            phone.Tap(item);
+        }
+
         protected static string uniqueEmail() => "user" + Guid.NewGuid().ToString("N").Substring(0, 8) + "@mail.example";
 
         /// <summary>
