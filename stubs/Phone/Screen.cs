@@ -215,7 +215,7 @@ namespace Phone
             bool selfTransparent = transparent || (visual?.InputTransparent ?? false) || !(visual?.IsEnabled ?? true);
             bool leaf = element is View && !(element is Layout) && !(element is ListView);
             bool taps = takesTaps(element);
-            bool coloured = !(element is BoxView box) || box.Color != Color.Default || box.BackgroundColor != Color.Default;
+            bool coloured = !(element is BoxView box) || box.Color != Color.Default || box.BackgroundColor != Color.Default || (box as RBoxView)?.StartColor != Color.Default;
             if ((leaf && coloured || taps && (leaf || !selfTransparent) || element is ListView) && bounds.Width > 0 && bounds.Height > 0 && bounds.IntersectsWith(screenRect))
                 items.Add(new Item { Element = element, Depth = depth, Bounds = bounds, Text = textOf(element)?.Replace("\n", " "), TakesTaps = taps, Transparent = selfTransparent });
 
