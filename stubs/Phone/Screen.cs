@@ -142,17 +142,18 @@ namespace Phone
         /// </summary>
         public void Answer(string value)
         {
+            Dialog dialog;
             lock (dialogLock)
             {
-                if (openDialog == null)
+                dialog = openDialog;
+                openDialog = null;
+                if (dialog == null)
                 {
                     answers.Enqueue(value);
                     return;
                 }
-                var dialog = openDialog;
-                openDialog = null;
-                ui.Invoke(() => dialog.Answer(value));
             }
+            ui.Invoke(() => dialog.Answer(value));
             settle();
         }
 

@@ -94,6 +94,15 @@ namespace footprint.Tests
             return session;
         }
 
+        /// <summary>
+        /// The screen number of the matching element (the skip-th one), for the finger commands.
+        /// </summary>
+        protected string number(System.Func<Screen.Item, bool> match, int skip = 0)
+        {
+            var items = phone.Items();
+            return (items.IndexOf(items.Where(match).Skip(skip).First()) + 1).ToString();
+        }
+
         protected void skipOnboarding()
         {
             phone.Swipe("SOCIAL MEDIA", "left");
