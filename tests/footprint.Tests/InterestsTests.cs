@@ -53,5 +53,19 @@ namespace footprint.Tests
             Assert.Equal(new[] { "1", "5", "7", "8" }, server.Users[session.fp_user_id].Interests);
             seen("\"Technology\"");
         }
+    
+        [Fact]
+        public void tapping_an_interest_label_offers_to_edit_them()
+        {
+            onMainPage();
+            phone.Tap("Sports");
+            Assert.Contains("Do you want to edit your interests?", phone.OpenDialog);
+            phone.Answer("no");
+            notSeen("SOCIAL INTERESTS");
+            phone.Tap("Sports");
+            phone.Answer("yes");
+            seen("SOCIAL INTERESTS");
+            seen("SELECTED(3/5)");
+        }
     }
 }
