@@ -147,7 +147,7 @@ namespace Phone
                 return new MemoryStream(await client.GetByteArrayAsync(uri, cancellationToken));
         }
 
-        public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore();
 
         /// <summary>
         /// The phone's browser: the address is printed.
@@ -180,6 +180,21 @@ namespace Phone
                 return new SizeRequest(new Size(0, view is Entry ? fontSize * 1.5 : 0));
             return new SizeRequest(new Size(Math.Min(text.Length * fontSize * 0.6, widthConstraint), fontSize * 1.25));
         }
+    }
+
+    /// <summary>
+    /// The app's own storage (Forms keeps its image cache there): a folder in the phone's data.
+    /// </summary>
+    class AppStore : IIsolatedStorageFile
+    {
+        static string full(string path) => Path.Combine(new FileManager().getFullPath(), "appstore", path);
+
+        public Task CreateDirectoryAsync(string path) => Task.FromResult(Directory.CreateDirectory(full(path)));
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(full(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(full(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult(new DateTimeOffset(File.GetLastWriteTimeUtc(full(path))));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share) => Task.FromResult<Stream>(new FileStream(full(path), mode, access, share));
     }
 
     class SystemResources : ISystemResourcesProvider
