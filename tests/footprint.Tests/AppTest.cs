@@ -82,13 +82,15 @@ namespace footprint.Tests
         }
 
         /// <summary>
-        /// A user with a linked twitter account (sample posts) and three interests, on MainPage.
+        /// A user with a linked twitter account (sample posts) and three interests, on MainPage,
+        /// with the phone holding what a log in stores.
         /// </summary>
         protected Session onMainPage()
         {
             var session = loggedIn(s => s.trial_end_date = System.DateTime.Now.AddDays(30).ToString("yyyy-MM-dd HH:mm:ss"));
             linkTwitter(session);
             pickInterests(session, "1", "2", "3");
+            Core.checkSocialAccounts(false).GetAwaiter().GetResult();
             start();
             seen("GOLD");
             return session;
