@@ -28,6 +28,10 @@ namespace footprint.Tests
             pick("song", "Music");
             seen("SELECTED(1/5)");
             pick("cook", "Food");
+            phone.Tap("next");
+            seen("SELECTED(2/5)");
+            Assert.Empty(server.Users[session.fp_user_id].Interests);
+            phone.Tap("search");
             pick("gadget", "Technology");
             seen("SELECTED(3/5)");
             phone.Tap("search");

@@ -98,5 +98,27 @@ namespace footprint.Tests
             phone.Answer("Continue");
             Assert.NotNull(waitPrinted("[browser] https://apps.apple.com/account/subscriptions"));
         }
+    
+        [Fact]
+        public void edit_refuses_a_bad_email_and_a_half_filled_password()
+        {
+            var session = onMainPage();
+            menu("profile");
+            phone.Tap("Edit");
+            phone.Type(field(1), "not-an-email");
+            phone.Tap("accept");
+            seen("Check email field and try again.");
+            phone.Tap("popup_accept");
+            phone.Type(field(1), session.user_email);
+            phone.Type(field(3), "secret2");
+            phone.Tap("accept");
+            seen("Check new password field and try again.");
+            phone.Tap("popup_accept");
+            phone.Type(field(2), "secret2");
+            phone.Type(field(3), " ");
+            phone.Tap("accept");
+            seen("Check Confirm password field and try again.");
+            Assert.Equal("secret1", server.Users[session.fp_user_id].Password);
+        }
     }
 }

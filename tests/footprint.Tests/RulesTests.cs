@@ -1,3 +1,4 @@
+using System.Linq;
 using footprint.DataModels;
 using Newtonsoft.Json.Linq;
 using Phone;
@@ -66,6 +67,40 @@ namespace footprint.Tests
             Assert.Equal(footprint.Pages.ChartView.medalFileNames[1], down.medalIcoSource);
             Assert.Equal(footprint.Pages.ChartView.medalFileNames[4], flat.medalIcoSource);
             Assert.Equal("", up.medalIcoSource);
+        }
+    
+        [Fact]
+        public void a_social_account_replaces_the_one_of_its_platform_or_is_added()
+        {
+            var accounts = new System.Collections.Generic.List<SocialAccountData>
+            {
+                new SocialAccountData { social_platform = "0", user_handle = "old" },
+                new SocialAccountData { social_platform = "1", user_handle = "fb" }
+            };
+            Core.addsocialAccountData(accounts, new SocialAccountData { social_platform = "0", user_handle = "new" });
+            Core.addsocialAccountData(accounts, new SocialAccountData { social_platform = "2", user_handle = "insta" });
+            Assert.Equal(new[] { "new", "fb", "insta" }, accounts.Select(a => a.user_handle));
+        }
+
+        [Fact]
+        public void chart_pads_missing_values_and_maps_them_between_the_floor_and_the_top()
+        {
+            Platform.Ui.Invoke(() =>
+            {
+                var chart = new MySkChart();
+                chart.showDays(new double[] { 3, 4 });
+                Assert.Equal(new double[] { 3, 4 }.Concat(Enumerable.Repeat(1.0, 28)), chart.data);
+                chart.showWeeks(new double[] { 2, 2, 2, 2, 2, 2 });
+                Assert.Equal(new double[] { 2, 2, 2, 2 }, chart.data);
+                chart.showMonths();
+                Assert.Equal(new double[] { 1, 1, 1 }, chart.data);
+
+                var points = new System.Collections.Generic.List<MyPoint>();
+                chart.createPoints(points, new System.Collections.Generic.List<double> { 1, 3, 5 }, 300, 200, 10, 0, initialMax: 1, initialMin: 5);
+                Assert.Equal(7, points.Count);
+                Assert.Equal(new float[] { 190, 95, 0 }, points.Skip(2).Take(3).Select(p => p.finalY));
+                Assert.Equal(new float[] { 0, 150, 300 }, points.Skip(2).Take(3).Select(p => p.point.X));
+            });
         }
     }
 }
