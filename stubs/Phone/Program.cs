@@ -1,6 +1,7 @@
 // The phone stand-in's start: what a head project does (platform init, services, new App(),
 // start), then the screen and the finger as typed commands on standard input, one a line.
 using System;
+using System.Linq;
 using System.Threading;
 
 namespace Phone
@@ -31,7 +32,8 @@ namespace Phone
         }
 
         /// <summary>
-        /// TEXT may hold spaces; the last word is the value where a command takes one.
+        /// TEXT may hold spaces; the last word is the value where a command takes one (type: see
+        /// below).
         /// </summary>
         static void run(Screen screen, string line)
         {
@@ -53,7 +55,22 @@ namespace Phone
                         Console.WriteLine(l);
                     break;
                 case "tap": screen.Tap(rest); break;
-                case "type": screen.Type(target, value); break;
+                case "type":
+                    // The value may hold spaces too: the target is the shortest start of the rest
+                    // that names something on screen.
+                    var items = screen.Items();
+                    for (int at = rest.IndexOf(' '); at > 0; at = rest.IndexOf(' ', at + 1))
+                    {
+                        string name = rest.Substring(0, at);
+                        if (int.TryParse(name, out _) || items.Any(i => i.Text == name || (i.Element as Xamarin.Forms.Entry)?.Placeholder == name))
+                        {
+                            target = name;
+                            value = rest.Substring(at + 1);
+                            break;
+                        }
+                    }
+                    screen.Type(target, value);
+                    break;
                 case "enter": screen.Enter(rest); break;
                 case "swipe": screen.Swipe(target, value); break;
                 case "select": screen.Select(target, int.Parse(value)); break;

@@ -357,7 +357,8 @@ namespace Phone
         }
 
         /// <summary>
-        /// Waits until TEXT is on screen (10 s at most) and returns its line, or null.
+        /// Waits until TEXT is on screen (10 s at most) and the screen has settled, and returns its
+        /// line, or null.
         /// </summary>
         public string Wait(string text, int milliseconds = 10000)
         {
@@ -366,7 +367,10 @@ namespace Phone
             {
                 var line = Lines().FirstOrDefault(l => l.Contains(text));
                 if (line != null)
+                {
+                    settle();
                     return line;
+                }
                 Thread.Sleep(50);
             } while (clock.ElapsedMilliseconds < milliseconds);
             return null;
