@@ -76,6 +76,24 @@ namespace footprint.Tests
             }).GetAwaiter().GetResult();
         }
 
+        /// <summary>
+        /// A logged-in user whose trial ends too far ahead for the reminder.
+        /// </summary>
+        protected static Session loggedInOutOfReminder() => loggedIn(s => s.trial_end_date = System.DateTime.Now.AddDays(30).ToString("yyyy-MM-dd HH:mm:ss"));
+
+        /// <summary>
+        /// A user with interests but no linked account, on MainPage past the server's warning.
+        /// </summary>
+        protected Session onMainPageWithoutAccount()
+        {
+            var session = loggedInOutOfReminder();
+            pickInterests(session, "1", "2", "3");
+            start();
+            seen("Link a social account in your profile");
+            phone.Tap("popup_accept");
+            return session;
+        }
+
         protected static void pickInterests(Session session, params string[] ids)
         {
             APIServices.setCategories(session.fp_user_id, ids).GetAwaiter().GetResult();
@@ -87,7 +105,7 @@ namespace footprint.Tests
         /// </summary>
         protected Session onMainPage()
         {
-            var session = loggedIn(s => s.trial_end_date = System.DateTime.Now.AddDays(30).ToString("yyyy-MM-dd HH:mm:ss"));
+            var session = loggedInOutOfReminder();
             linkTwitter(session);
             pickInterests(session, "1", "2", "3");
             Core.checkSocialAccounts(false).GetAwaiter().GetResult();

@@ -45,11 +45,7 @@ namespace footprint.Tests
         [Fact]
         public void the_servers_warning_shows_once_without_a_linked_account()
         {
-            var session = loggedIn(s => s.trial_end_date = System.DateTime.Now.AddDays(30).ToString("yyyy-MM-dd HH:mm:ss"));
-            pickInterests(session, "1", "2", "3");
-            start();
-            seen("Link a social account in your profile");
-            phone.Tap("popup_accept");
+            var session = onMainPageWithoutAccount();
             menu("twitter");
             seen("TWITTER");
             menu("interests");
@@ -60,11 +56,7 @@ namespace footprint.Tests
         [Fact]
         public void a_risen_level_shows_the_level_up_screen_until_accepted()
         {
-            var session = loggedIn(s => s.trial_end_date = System.DateTime.Now.AddDays(30).ToString("yyyy-MM-dd HH:mm:ss"));
-            pickInterests(session, "1", "2", "3");
-            start();
-            seen("Link a social account in your profile");
-            phone.Tap("popup_accept");
+            var session = onMainPageWithoutAccount();
             seen("BRONZE");
             linkTwitter(session);
             phone.Resume();

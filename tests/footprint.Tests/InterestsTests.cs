@@ -16,7 +16,7 @@ namespace footprint.Tests
         [Fact]
         public void with_fewer_than_three_picks_the_screen_opens_and_next_sends_them()
         {
-            var session = loggedIn(s => s.trial_end_date = System.DateTime.Now.AddDays(30).ToString("yyyy-MM-dd HH:mm:ss"));
+            var session = loggedInOutOfReminder();
             linkTwitter(session);
             start();
             seen("SOCIAL INTERESTS");

@@ -47,11 +47,7 @@ namespace footprint.Tests
         public void resume_refreshes_the_chart_and_repeats_the_trial_check()
         {
             typeof(App).GetField("MessageHasBeenShown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
-            var session = loggedIn(s => s.trial_end_date = DateTime.Now.AddDays(30).ToString("yyyy-MM-dd HH:mm:ss"));
-            pickInterests(session, "1", "2", "3");
-            start();
-            seen("Link a social account in your profile");
-            phone.Tap("popup_accept");
+            var session = onMainPageWithoutAccount();
             seen("BRONZE");
             notSeen("free trial");
 
