@@ -244,9 +244,10 @@ namespace Server
         List<Post>[] linkedPosts(User user)
         {
             var posts = new List<Post>[3];
+            var accounts = socialAccounts(user);
             for (int network = 0; network < 3; network++)
             {
-                var account = socialAccounts(user).FirstOrDefault(a => a["social_platform"]?.GetValue<string>() == network.ToString() && a["account_status"].GetValue<int>() == 1);
+                var account = accounts.FirstOrDefault(a => a["social_platform"]?.GetValue<string>() == network.ToString() && a["account_status"].GetValue<int>() == 1);
                 string handle = account?["user_handle"]?.GetValue<string>();
                 posts[network] = handle == null ? new List<Post>()
                     : Posts.Where(p => p.network == network && string.Equals(p.handle, handle, StringComparison.OrdinalIgnoreCase)).ToList();
@@ -286,7 +287,8 @@ namespace Server
             int current = level(score(sets[0], days, 0), days);
             bool levelUp = user.LastLevel != null && current > user.LastLevel;
             user.LastLevel = current;
-            string twitterHandle = socialAccounts(user).FirstOrDefault(a => a["social_platform"]?.GetValue<string>() == "0")?["user_handle"]?.GetValue<string>();
+            var accounts = socialAccounts(user);
+            string twitterHandle = accounts.FirstOrDefault(a => a["social_platform"]?.GetValue<string>() == "0")?["user_handle"]?.GetValue<string>();
             var result = new List<object>();
             for (int index = 0; index < sets.Length; index++)
             {
@@ -315,7 +317,7 @@ namespace Server
                     ["user_handle"] = twitterHandle,
                     ["avatar_url"] = user.AvatarUrl
                 };
-                if (index == 0 && !socialAccounts(user).Any(a => a["account_status"].GetValue<int>() == 1))
+                if (index == 0 && !accounts.Any(a => a["account_status"].GetValue<int>() == 1))
                     entry["warning"] = "Link a social account in your profile to get your FootPrint score.";
                 result.Add(entry);
             }
