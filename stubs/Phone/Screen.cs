@@ -41,7 +41,7 @@ namespace Phone
 
         public App App { get; private set; }
         readonly UiThread ui;
-        Page shownPage;
+        Page shownPage, mainPage;
         Dialog openDialog;
         readonly Queue<string> answers = new Queue<string>();
         readonly object dialogLock = new object();
@@ -96,13 +96,16 @@ namespace Phone
         public Page CurrentPage => App.MainPage is NavigationPage navigation ? navigation.CurrentPage : App.MainPage;
 
         /// <summary>
-        /// After the UI thread's work: the page on top gets Appearing (the one it covers gets
-        /// Disappearing) and is laid out at the screen's size.
+        /// After the UI thread's work: a new main page of the application is enabled, as the
+        /// start's is; the page on top gets Appearing (the one it covers gets Disappearing) and is
+        /// laid out at the screen's size.
         /// </summary>
         void update()
         {
             if (App == null)
                 return;
+            if (App.MainPage != mainPage)
+                enable(mainPage = App.MainPage);
             var top = CurrentPage;
             if (top == null)
                 return;

@@ -156,7 +156,7 @@ namespace footprint.Tests
         [Fact]
         public void settings_tabs_links_and_log_out_after_confirming()
         {
-            onMainPage();
+            var session = onMainPage();
             menu("settings");
             phone.Tap("App version");
             seen(typeof(App).Assembly.GetName().Version.ToString(3));
@@ -173,6 +173,18 @@ namespace footprint.Tests
             phone.Answer("yes");
             seen("SOCIAL MEDIA");
             Assert.IsType<LoginPage>(phone.CurrentPage);
+            Assert.Null(Storage.getSession());
+
+            skipOnboarding();
+            phone.Type("Email", session.user_email);
+            phone.Type("Password", "secret1");
+            phone.Tap("GO");
+            seen("OVERVIEW");
+            menu("settings");
+            phone.Tap("LOGOUT");
+            Assert.Contains("Do you want to logout?", phone.OpenDialog);
+            phone.Answer("yes");
+            seen("SOCIAL MEDIA");
             Assert.Null(Storage.getSession());
         }
     }
