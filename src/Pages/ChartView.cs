@@ -523,6 +523,7 @@ namespace footprint.Pages
             await Task.Delay(10);
             var session = Storage.getSession();
             await loadData(session, reload);
+            if (noData) { return; }
             if (!currentPlatform)
             {
                 socialPlatformSelected = 0;

@@ -11,7 +11,8 @@ namespace footprint.Tests
 {
     /// <summary>
     /// Each test: the server stand-in in-process (one per run, on a free port), a fresh phone data
-    /// folder, and the app started on the phone stand-in when the test asks.
+    /// folder, and the app started on the phone stand-in when the test asks; it fails when an
+    /// exception escaped the app's UI thread while it ran.
     /// </summary>
     public abstract class AppTest : IDisposable
     {
@@ -22,6 +23,7 @@ namespace footprint.Tests
         protected readonly System.Collections.Concurrent.ConcurrentQueue<string> printed = new System.Collections.Concurrent.ConcurrentQueue<string>();
         protected Screen phone;
         readonly string dataDir = Path.Combine(Path.GetTempPath(), "footprint-test-" + Guid.NewGuid().ToString("N"));
+        Exception escaped;
 
         protected AppTest()
         {
@@ -37,6 +39,8 @@ namespace footprint.Tests
             }
             Environment.SetEnvironmentVariable("FOOTPRINT_DATA_DIR", dataDir);
             Platform.Output = printed.Enqueue;
+            Platform.Init();
+            Platform.Ui.Crashed = e => escaped = escaped ?? e;
         }
 
         protected Screen start()
@@ -163,6 +167,7 @@ namespace footprint.Tests
         {
             phone?.Dispose();
             try { Directory.Delete(dataDir, true); } catch (IOException) { }
+            Assert.True(escaped == null, "escaped the app's UI thread: " + escaped);
         }
     }
 }
