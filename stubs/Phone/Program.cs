@@ -62,7 +62,7 @@ namespace Phone
                     for (int at = rest.IndexOf(' '); at > 0; at = rest.IndexOf(' ', at + 1))
                     {
                         string name = rest.Substring(0, at);
-                        if (int.TryParse(name, out _) || items.Any(i => i.Text == name || (i.Element as Xamarin.Forms.Entry)?.Placeholder == name))
+                        if (int.TryParse(name, out _) || items.Any(i => i.Names(name)))
                         {
                             target = name;
                             value = rest.Substring(at + 1);

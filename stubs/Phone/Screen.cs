@@ -29,6 +29,11 @@ namespace Phone
             public string Text;
             public bool TakesTaps, Transparent;
 
+            /// <summary>
+            /// Shows NAME exactly, or is a field with NAME as its placeholder.
+            /// </summary>
+            public bool Names(string name) => Text == name || (Element as Entry)?.Placeholder == name;
+
             public override string ToString()
             {
                 return $"{new string(' ', Depth)}{Element.GetType().Name}{(TakesTaps && !Transparent ? "*" : "")}" +
@@ -262,7 +267,7 @@ namespace Phone
             if (int.TryParse(target, out int n) && n >= 1 && n <= items.Count)
                 return items[n - 1];
             items = Items();
-            return items.LastOrDefault(i => i.Text == target || (i.Element as Entry)?.Placeholder == target)
+            return items.LastOrDefault(i => i.Names(target))
                 ?? items.LastOrDefault(i => i.Text != null && i.Text.Contains(target))
                 ?? throw new ArgumentException("nothing on screen shows " + target);
         }

@@ -7,7 +7,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 using footprint.DataModels;
-using Phone;
 using Xamarin.Forms;
 using Xunit;
 
@@ -38,7 +37,6 @@ namespace footprint.Tests
 
         Response send(Recorder recorder, Func<Task<Response>> call)
         {
-            Platform.Init();
             var phoneHttp = DependencyService.Get<IHttpManager>();
             DependencyService.RegisterSingleton<IHttpManager>(recorder);
             try
@@ -108,7 +106,6 @@ namespace footprint.Tests
         [Fact]
         public void storage_keeps_the_session_and_social_accounts_until_cleared()
         {
-            Platform.Init();
             Assert.Null(Storage.getSession());
             Assert.Empty(Storage.getSocialAccountsData());
             Storage.saveSession(new Session { fp_user_id = "9", user_name = "Ann" });

@@ -53,7 +53,6 @@ namespace footprint.Tests
         /// </summary>
         protected static Session signedUp(string name = "Ann Lee", string password = "secret1")
         {
-            Platform.Init();
             APIServices.initAPIServices();
             return APIServices.createUser(name, uniqueEmail(), password).GetAwaiter().GetResult().Item1;
         }
