@@ -32,8 +32,8 @@ namespace footprint
             // The base URL is only set here, so this must run before any request, because
             // createClient passes BaseUrl to the platform HTTP manager.
             BaseUrl = Environment.GetEnvironmentVariable("FOOTPRINT_API_URL") ?? "https://app.sample-host.example/fpv2/";
-            createClient();
-            createClient();
+            createClient().Dispose();
+            createClient().Dispose();
         }
 
         //used to check if the only error is the internet connection is down
@@ -218,13 +218,13 @@ namespace footprint
             try
             {
                 // If r.data is null (including after a network failure), ToString() throws and the
-                // catch returns a null Session with the generic message.
+                // catch returns a null Session; a failed reply keeps its own message.
                 loginResult = JsonConvert.DeserializeObject<Session>(r.data.ToString(), new JsonSerializerSettings { });
             }
             catch (System.Exception)
             {
                 loginResult = null;
-                r.message = "There was an unexpected error connecting to the server";
+                if (r.success) r.message = "There was an unexpected error connecting to the server";
             }
             return new Tuple<Session, Response>(loginResult, r);
         }
@@ -249,7 +249,7 @@ namespace footprint
             catch (System.Exception)
             {
                 createUserResult = null;
-                r.message = "There was an unexpected error connecting to the server";
+                if (r.success) r.message = "There was an unexpected error connecting to the server";
             }
             return new Tuple<Session, Response>(createUserResult, r);
         }
@@ -289,7 +289,7 @@ namespace footprint
             catch (System.Exception)
             {
                 getSocialAccountsResult = null;
-                r.message = "There was an unexpected error connecting to the server";
+                if (r.success) r.message = "There was an unexpected error connecting to the server";
             }
             return new Tuple<List<SocialAccountData>, Response>(getSocialAccountsResult, r);
         }
@@ -314,8 +314,8 @@ namespace footprint
             if (imageStream != null)
             {
                 copy = new MemoryStream();
-                // This copies the picked image while keeping the original stream for the upload;
-                // both positions are reset to 0 so the upload starts at the beginning.
+                // The copy is uploaded (the form disposes what it sends), so the caller's stream
+                // stays open for a later save; both positions are reset to 0.
                 imageStream.CopyTo(copy);
                 copy.Position = imageStream.Position = 0;
             }
@@ -328,7 +328,7 @@ namespace footprint
                 { user_name, "user_name" },
                 { user_email, "user_email" },
                 { password, "user_password" },
-                { new FileEntry(imageStream, MimeType.image), "user_avatar"}
+                { new FileEntry(copy, MimeType.image), "user_avatar"}
             };
 
             // With APIVNum at "_2_0" this posts to "fp3-1_2_0.php".

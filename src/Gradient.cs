@@ -25,6 +25,7 @@ namespace footprint
 		public Gradient()
 		{
 			shapes = new List<SKPath>();
+			strokePaint = new SKPaint { IsAntialias = true, IsStroke = true };
 		}
 
 		protected override void OnPaintSurface(SKPaintSurfaceEventArgs e)

@@ -38,6 +38,7 @@ namespace footprint
         List<MyPoint> Points;
         List<MyPoint> fbPoints;
         List<MyPoint> inPoints;
+        SKSize pointsSize;
         public double strokeMultiplier = 3;
         public Boolean enableDots = false;
         public List<double> data;
@@ -268,6 +269,7 @@ namespace footprint
 
             // Ratio of canvas pixels to layout units, used to turn layout sizes into pixels.
             double _h = CanvasSize.Height / Height;
+            pointsSize = CanvasSize;
 
             var _minPoint = (int)Math.Round(minPoint * _h);
             var _topPaddin = (int)Math.Round(topPaddin * _h);
@@ -297,6 +299,21 @@ namespace footprint
                 currentInData.AddRange(indata);
             }
         
+        }
+
+        /// <summary>
+        /// Points made for another canvas size, as when the data came before the first layout, are
+        /// made again for this one and rise again.
+        /// </summary>
+        protected override void OnSizeAllocated(double width, double height)
+        {
+            base.OnSizeAllocated(width, height);
+            if (data.Count == 0 || CanvasSize == pointsSize) return;
+            currentData.Clear();
+            currentFbData.Clear();
+            currentInData.Clear();
+            updateData();
+            startAnimation();
         }
 
         /// <summary>
@@ -487,16 +504,18 @@ namespace footprint
 
             if (enableDots)
             {
+                // A level without a label colour (0, or past the last) keeps the series colour.
+                SKColor dotColor = dotsLevel >= 1 && dotsLevel <= labelsColors.Length ? labelsColors[dotsLevel - 1] : dotPaint.Color;
 
                 foreach (MyPoint point in points)
                 {
-                    dotPaint.Color = labelsColors[dotsLevel-1];
+                    dotPaint.Color = dotColor;
                     var x = point.point.X;
                     // Dots are drawn only strictly inside the canvas, which skips the anchor
                     // points at 0 and width and the off-screen points.
                     if (x > 0 && x < width)
                     {
-                        if (point.value > 0) dotPaint.Color = labelsColors[dotsLevel-1];
+                        if (point.value > 0) dotPaint.Color = dotColor;
                         canvas.DrawCircle(point.point.X, point.point.Y, (float)(dotSize * _width), dotPaint);
                     }
                 }

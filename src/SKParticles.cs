@@ -116,6 +116,7 @@ namespace footprint
 
                 gravity = (float)(0.3f * yScale);
             }
+            gravitySec = gravity * frameRate;
 
             var rnd = new Random();
 
@@ -247,6 +248,8 @@ namespace footprint
 
                 pos[y].point.Y = (float)(-h * 0.3);
             }
+            // Draws once more, now without the pieces.
+            InvalidateSurface();
         }
 
 

@@ -101,6 +101,10 @@ namespace footprint.Tests
             Assert.False(response.success);
             Assert.Equal("Nope", response.message);
             Assert.Equal("404", response.responseCode);
+
+            var refused = new Recorder { Body = "{\"success\": 0, \"message\": \"Wrong email or password.\", \"responseCode\": \"401\"}" };
+            Assert.Equal("Wrong email or password.", send(refused, async () => (await APIServices.login("a@mail.example", "x")).Item2).message);
+            Assert.Equal("Wrong email or password.", send(refused, async () => (await APIServices.createUser("Ann", "a@mail.example", "x")).Item2).message);
         }
 
         [Fact]
