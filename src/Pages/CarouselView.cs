@@ -115,14 +115,16 @@ namespace footprint.Pages {
 					case GestureStatus.Started:
 						break;
 
+					case GestureStatus.Canceled:
 					case GestureStatus.Completed:
+						// A cancelled pan snaps as a completed one does.
 						// Commits the drag position as the new base; the next pan measures from
 						// here, so totalX must restart at 0.
 						_xOffset = ScrollX;
 						totalX = 0;
 						// A short gesture (under 10 updates, under 4 units each way) counts as a
 						// tap, so taps are allowed again at once.
-						if(panCounter < 10 & e.TotalX < 4 & e.TotalY <4) {
+						if(panCounter < 10 & Math.Abs(e.TotalX) < 4 & Math.Abs(e.TotalY) <4) {
 							AfterScroll = true;
 						}
 						panCounter = 0;
@@ -153,7 +155,7 @@ namespace footprint.Pages {
 					int totalElements = elementsList.Count;
 					// Offset at which the last item is reached; beyond it, advancing only happens
 					// while another item exists.
-					double maxScrollX = horizontalPadding + totalElements * (elementWidth + spacing) - contentWidth;
+					double maxScrollX = totalElements * (elementWidth + spacing) - contentWidth;
 					if (ScrollX > maxScrollX) {
 						if (_indexElement + 1 < totalElements) {
 							_indexElement++;
@@ -164,9 +166,9 @@ namespace footprint.Pages {
 				}
 			
 			}
-			// Continuation runs when the snap animation ends or is cancelled, then restores
-			// tapping and calls endAction on the main thread.
-			ScrollToAsync(_indexElement * contentWidth, 0).ContinueWith(finishedScrollTask);
+			// Continuation runs on the main thread when the snap animation ends or is cancelled;
+			// one that no new drag cut short restores tapping and calls endAction.
+			ScrollToAsync(_indexElement * contentWidth, 0).ContinueWith(finishedScrollTask, TaskScheduler.FromCurrentSynchronizationContext());
 		}
 
 		public async Task finishScroll(){
@@ -186,6 +188,9 @@ namespace footprint.Pages {
 			return (int)(ScrollX) == (int)(_indexElement * contentWidth);
 		}
 		private void finishedScrollTask(Task scrollTask) {
+			// A drag begun since the snap started (it cut the snap short) keeps its own base,
+			// and taps stay off until it snaps.
+			if (panCounter > 0) return;
 			_xOffset = ScrollX;
 			AfterScroll = true;
 			if (endAction != null)

@@ -23,8 +23,7 @@ namespace footprint.Pages
         Image rArrow;
 
         /// <summary>
-        /// Index into chartViewText, always kept within 0..2 by changeChartView. show() sets only
-        /// the label, not this index.
+        /// Index into chartViewText, always kept within 0..2 by changeChartView and set by show().
         /// </summary>
         int charViewId;
         string[] chartViewText = { "DAYS", "WEEKS", "MONTHS" };
@@ -151,13 +150,13 @@ namespace footprint.Pages
 
         /// <summary>
         /// chartLabel must be 0, 1 or 2, or the array lookup throws. The arrows then continue from
-        /// charViewId, which this call does not update.
+        /// it.
         /// </summary>
         public async Task show(int chartLabel)
         {
             initState();
             await Core.hideMenu(true);
-            chartViewLabel.Text = chartViewText[chartLabel];
+            chartViewLabel.Text = chartViewText[charViewId = chartLabel];
             IsVisible = true;
             await this.FadeTo(1, Animations.duration);
         }

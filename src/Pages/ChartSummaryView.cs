@@ -195,13 +195,13 @@ namespace footprint.Pages
             {
                 try
                 {
-                    // A conversion failure is swallowed and leaves the previous items showing
-                    // rather than clearing the list.
+                    // A conversion failure clears the list rather than leaving the previous items.
                     var convertedList = viewList.ToObject<System.Collections.Generic.List<DataModels.SummaryData>>();
                     list.ItemsSource = convertedList;
                 }
                 catch (Exception)
                 {
+                    list.ItemsSource = null;
                 }
             }
             else

@@ -10,7 +10,7 @@ namespace footprint.Pages
 	{
 		Image close, twitterStateImage;
 		BoxView closeArea;
-		FootprintButton dismiss;
+		public FootprintButton dismiss;
 		RBoxView bg;
 		Label Title, twitterTitle, InstagramTitle, facebookTitle, twitterUserName, instagramUserName, facebookUserName;
 		Image twitterB, instagramB, facebookB;
@@ -154,12 +154,12 @@ namespace footprint.Pages
 
 		private void addViews()
 		{
-			double tw = -LayoutTools._w(11);
+			double tw = -11;
 			LayoutTools.addChildFitParent(this, bg, 0, 0, 1, 1);
 			LayoutTools.addChild(this, Title, LayoutTools._w(0), LayoutTools._h(28), LayoutTools._w(LayoutTools.widthRef), LayoutTools._h(43));
 			LayoutTools.addChild(this, twitterTitle, LayoutTools._w(47), LayoutTools._h(114), LayoutTools._w(283), LayoutTools._h(19));
-			// tw is negative, so each handle row sits 11 width units above its nominal top. For
-			// example, 149 + tw is about 138 in reference units when width and height scale alike.
+			// tw is negative, so each handle row sits 11 reference units above its nominal top: 149 +
+			// tw is 138.
 			LayoutTools.addChild(this, twitterUserName, LayoutTools._w(47), LayoutTools._h(149 + tw), LayoutTools._w(258), LayoutTools._h(35));
 			LayoutTools.addChild(this, twitterB, LayoutTools._w(302), LayoutTools._h(144), LayoutTools._w(41), LayoutTools._w(49));
 			LayoutTools.addChild(this, facebookTitle, LayoutTools._w(47), LayoutTools._h(216), LayoutTools._w(283), LayoutTools._h(19));
@@ -310,10 +310,10 @@ namespace footprint.Pages
 			if (isShown)
 				return;
 
-			await Core.hideMenu(true);
 			// isShown is set before the awaits, so a second inAnim during loading returns
 			// immediately. dismissAction relies on the same flag.
 			isShown = true;
+			await Core.hideMenu(true);
 			IsVisible = true;
 			await setData();
 			await this.FadeTo(1, 250);

@@ -348,7 +348,7 @@ namespace footprint.Pages
                             {
                                 view.AbortAnimation("ScaleTo");
                                 await view.ScaleTo(0, Animations.duration, Easing.CubicOut);
-                            }));
+                            }, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap());
                         }
                         else
                         {
@@ -382,7 +382,7 @@ namespace footprint.Pages
                     {
                         view.AbortAnimation("ScaleTo");
                         await view.ScaleTo(1, Animations.duration, Easing.CubicIn);
-                    }));
+                    }, TaskScheduler.FromCurrentSynchronizationContext()).Unwrap());
                 }
                 else
                 {
@@ -406,7 +406,7 @@ namespace footprint.Pages
                 {
                     foreach (View view in sectionsViews[i])
                     {
-                        if (view.Opacity != 0 | view.Scale != 0)
+                        if (view.Opacity == 0 | view.Scale == 0)
                             continue;
 
                         if (view is Image)

@@ -679,6 +679,7 @@ namespace footprint.Pages
                             ms.Position = stream.Position = 0;
                             result = stream;
 
+                            profileStream?.Dispose();
                             profileStream = result;
                             // The factory runs each time the image is loaded, so it copies
                             // profileStream into a fresh MemoryStream and rewinds both to zero;
@@ -707,43 +708,64 @@ namespace footprint.Pages
                 }
                 else
                 {
-                    mediaResult = await DependencyService.Get<IMediaManager>()
-                        .selectPictureAsync(true);
+                    try
+                    {
+                        mediaResult = await DependencyService.Get<IMediaManager>()
+                            .selectPictureAsync(true);
+                    }
+                    catch (Exception)
+                    {
+                        await Core.overlayVisible(false);
+
+                        showSelectPickInProgress = false;
+                        return;
+                    }
                 }
             }
 
             if (action == "Take Photo")
             {
-                if (Device.RuntimePlatform == Device.Android)
+                try
                 {
-                    var photo = await MediaPicker.CapturePhotoAsync();
-
-                    if (photo != null)
+                    if (Device.RuntimePlatform == Device.Android)
                     {
-                        var stream = await photo.OpenReadAsync();
-                        stream.Position = 0;
-                        Stream ms = new MemoryStream();
-                        stream.CopyTo(ms);
-                        ms.Position = stream.Position = 0;
+                        var photo = await MediaPicker.CapturePhotoAsync();
 
-                        profileStream = stream;
-                        // Same factory as the gallery branch: each load copies the captured stream
-                        // and rewinds it to zero, so repeated loads and the later upload all read
-                        // from the start.
-                        profilePhoto.Source = ImageSource.FromStream(() =>
+                        if (photo != null)
                         {
-                            if (profileStream == null) return null;
-                            Stream imageStream = new MemoryStream();
-                            profileStream.CopyTo(imageStream);
-                            imageStream.Position = profileStream.Position = 0;
-                            return imageStream;
-                        });
+                            var stream = await photo.OpenReadAsync();
+                            stream.Position = 0;
+                            Stream ms = new MemoryStream();
+                            stream.CopyTo(ms);
+                            ms.Position = stream.Position = 0;
+
+                            profileStream?.Dispose();
+                            profileStream = stream;
+                            // Same factory as the gallery branch: each load copies the captured
+                            // stream and rewinds it to zero, so repeated loads and the later upload
+                            // all read from the start.
+                            profilePhoto.Source = ImageSource.FromStream(() =>
+                            {
+                                if (profileStream == null) return null;
+                                Stream imageStream = new MemoryStream();
+                                profileStream.CopyTo(imageStream);
+                                imageStream.Position = profileStream.Position = 0;
+                                return imageStream;
+                            });
+                        }
+                    }
+                    else
+                    {
+                        mediaResult = await DependencyService.Get<IMediaManager>()
+                            .takePictureAsync(true);
                     }
                 }
-                else
+                catch (Exception)
                 {
-                    mediaResult = await DependencyService.Get<IMediaManager>()
-                        .takePictureAsync(true);
+                    await Core.overlayVisible(false);
+
+                    showSelectPickInProgress = false;
+                    return;
                 }
             }
 
@@ -752,6 +774,7 @@ namespace footprint.Pages
             // missing stream leaves profileStream and the shown photo unchanged.
             if (mediaResult is { } && mediaResult.ImageStream is { } && Device.RuntimePlatform == Device.iOS)
             {
+                profileStream?.Dispose();
                 profileStream = mediaResult.ImageStream;
                 // Each load copies profileStream and rewinds it, so the same stream can be shown
                 // again and still be uploaded from position 0.

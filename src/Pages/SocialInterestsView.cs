@@ -385,7 +385,7 @@ namespace footprint.Pages
                 // Next is switched off before the awaits, so a second tap during the send does
                 // nothing.
                 enableNext = false;
-                await sendCategoryData();
+                if (!await sendCategoryData()) { enableNext = true; return; }
                 await dismiss();
                 await Core.hideMenu(false);
                 if (Parent is ChartView) {
@@ -394,10 +394,10 @@ namespace footprint.Pages
 			}
 		}
 
-        async Task sendCategoryData() {
+        async Task<bool> sendCategoryData() {
             if (catData.Count < minCat)
             {
-                return;
+                return true;
             }
             var session = Storage.getSession();
             var ids = new String[catData.Count];
@@ -407,8 +407,8 @@ namespace footprint.Pages
             }
             await Core.overlayVisible(true);
             var dataSent = false;
-            // Retries every 500 ms until the server accepts, with no limit. If the server keeps
-            // failing, the Next tap never finishes and the screen stays open.
+            // Retries every 500 ms while no reply comes; a reply that refuses the picks shows the
+            // server's message and keeps the screen open, with Next enabled again.
             while (!dataSent)
             {
                 var resp = await APIServices.setCategories(session.fp_user_id, ids);
@@ -422,12 +422,18 @@ namespace footprint.Pages
 					// reflects the saved selection.
 					await((App)Application.Current).refreshChartScreen();
                 }
+                else if (!string.IsNullOrEmpty(resp.Item1.responseCode))
+                {
+                    await Core.showPopup(resp.Item1.message);
+                    return false;
+                }
                 else
                 {
                     await Task.Delay(500);
                 }
             }
             await Core.overlayVisible(false);
+            return true;
         }
 
 		async Task loadCurrentCategories(CategoryData[] categoryData)
@@ -602,13 +608,15 @@ namespace footprint.Pages
 		{
             if (AllCategories == null) { return; }
             var searchEntryText = searchEntry.Text.Trim();
+            // The picks are copied here, as the chips change them on the main thread.
+            var picked = new List<string[]>(catData);
             var result = await Task.Run(() =>
 			{
 				var catTemp = new List<string[]>();
                 // The search runs on a copy of AllCategories, so loadAllCategories can swap in a
                 // new list while the background filter is still running.
                 var allCatData = new List<CategoryData>(AllCategories).FindAll(X => X.interest_item_search.ToLower().Contains(searchEntryText.ToLower()));
-				foreach (var item in catData)
+				foreach (var item in picked)
 				{
 					allCatData.RemoveAll(X => X.interest_id == item[1]);
 				}

@@ -63,6 +63,10 @@ namespace footprint.Pages
         void addListeners()
         {
             dismiss.tap.Tapped += showManager;
+            // The manager's accept ends the step: it hides the manager, and dismissAction does the
+            // rest, so the caller's dismissLogic goes on from here.
+            manageSocial.islogin(false);
+            manageSocial.dismiss.tap.Tapped += dismissAction;
         }
 
         public async Task animIn()

@@ -30,8 +30,12 @@ namespace footprint.Tests
             phone.Tap("GO");
             seen("MANAGE SOCIAL ACCOUNTS");
             phone.Tap("accept");
+            seen("#MyFootPrintScore  copied");
+            Assert.Equal("#MyFootPrintScore", Phone.Platform.Clipboard);
+            phone.Tap("popup_accept");
             seen("OVERVIEW");
             Assert.IsType<MainPage>(phone.CurrentPage);
+            Assert.DoesNotContain(phone.App.MainPage.Navigation.NavigationStack, page => page is LoginPage);
         }
 
         [Fact]

@@ -59,6 +59,27 @@ namespace footprint.Tests
         }
     
         [Fact]
+        public void picks_the_server_refuses_show_its_message_and_next_works_again()
+        {
+            var session = loggedInOutOfReminder();
+            linkTwitter(session);
+            start();
+            phone.Tap("search");
+            pick("song", "Music");
+            pick("cook", "Food");
+            pick("gadget", "Technology");
+            server.Users.Remove(session.fp_user_id);
+            phone.Tap("next");
+            seen("User not found.");
+            phone.Tap("popup_accept");
+            phone.settle();
+            notSeen("User not found.");
+            phone.Tap("next");
+            seen("User not found.");
+            seen("SELECTED(3/5)");
+        }
+
+        [Fact]
         public void tapping_an_interest_label_offers_to_edit_them()
         {
             onMainPage();

@@ -1,6 +1,8 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading.Tasks;
 using footprint.Pages;
 using Xamarin.Forms;
 using Xunit;
@@ -68,12 +70,30 @@ namespace footprint.Tests
             Assert.True(APIServices.login(email, "newpass").GetAwaiter().GetResult().Item2.success);
         }
 
+        class NoCamera : IMediaManager
+        {
+            public Task<MediaResult> takePictureAsync(bool onlyPhoto = false, bool original = false, bool editing = false) => throw new UnauthorizedAccessException("camera denied");
+            public Task<MediaResult> selectPictureAsync(bool onlyPhoto = false, bool original = false, bool editing = false) => throw new UnauthorizedAccessException("photos denied");
+        }
+
         [Fact]
-        public void a_photo_from_the_camera_is_uploaded_with_the_profile()
+        public void a_photo_from_the_camera_is_uploaded_with_the_profile_and_saved_again()
         {
             var session = onMainPage();
             menu("profile");
             phone.Tap("Edit");
+            var camera = DependencyService.Get<IMediaManager>();
+            DependencyService.RegisterSingleton<IMediaManager>(new NoCamera());
+            try
+            {
+                phone.Tap("profileImage");
+                phone.Answer("Take Photo");
+                phone.settle();
+            }
+            finally
+            {
+                DependencyService.RegisterSingleton(camera);
+            }
             phone.Tap("profileImage");
             phone.Answer("Take Photo");
             Assert.Contains("Camera", phone.OpenDialog);
@@ -83,6 +103,13 @@ namespace footprint.Tests
             var user = server.Users[session.fp_user_id];
             using (var client = new HttpClient())
                 Assert.Equal(0x22, client.GetByteArrayAsync(user.AvatarUrl).GetAwaiter().GetResult()[0]);
+            phone.Tap("popup_accept");
+            phone.settle();
+            phone.Tap("Edit");
+            phone.Type(field(0), "Ann Again");
+            phone.Tap("accept");
+            seen("Changes to your profile have been applied.");
+            Assert.Equal("Ann Again", server.Users[session.fp_user_id].Name);
         }
 
         [Fact]

@@ -1,5 +1,10 @@
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using footprint.DataModels;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
 using Newtonsoft.Json.Linq;
 using Phone;
 using Xamarin.Forms;
@@ -101,6 +106,79 @@ namespace footprint.Tests
                 Assert.Equal(new float[] { 190, 95, 0 }, points.Skip(2).Take(3).Select(p => p.finalY));
                 Assert.Equal(new float[] { 0, 150, 300 }, points.Skip(2).Take(3).Select(p => p.point.X));
             });
+        }
+
+        [Fact]
+        public void chart_shown_before_layout_spans_the_canvas_and_draws_dots_at_level_0()
+        {
+            Platform.Ui.Invoke(() =>
+            {
+                var chart = new MySkChart { enableDots = true };
+                chart.showDays(new double[] { 3, 4, 5 });
+                chart.Layout(new Rectangle(0, 0, 375, 290));
+                var points = (List<MyPoint>)typeof(MySkChart).GetField("Points", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(chart);
+                Assert.Equal(chart.CanvasSize.Width, points[points.Count - 2].point.X);
+                chart.InvalidateSurface();
+            });
+        }
+
+        class Particles : SKParticles
+        {
+            public SKBitmap Drawn;
+
+            protected override void OnPaintSurface(SKPaintSurfaceEventArgs e)
+            {
+                base.OnPaintSurface(e);
+                using (var image = e.Surface.Snapshot())
+                    Drawn = SKBitmap.FromImage(image);
+            }
+        }
+
+        [Fact]
+        public void particles_are_wiped_when_animated_out()
+        {
+            var particles = Platform.Ui.Invoke(() => new Particles());
+            Platform.Ui.Invoke(() => { particles.Layout(new Rectangle(0, 0, 375, 667)); particles.animIn(); });
+            Thread.Sleep(300);
+            Assert.Contains(particles.Drawn.Pixels, pixel => pixel.Alpha > 0);
+            Platform.Ui.Invoke(() => particles.animOut());
+            Assert.DoesNotContain(particles.Drawn.Pixels, pixel => pixel.Alpha > 0);
+        }
+
+        [Fact]
+        public void carousel_stays_within_its_items_and_snaps_after_a_cancelled_or_interrupted_drag()
+        {
+            var carousel = Platform.Ui.Invoke(() => new footprint.Pages.CarouselView(100, 100, 0, 300));
+            var items = new List<View> { new BoxView(), new BoxView(), new BoxView() };
+            void pan(params PanUpdatedEventArgs[] steps) => Platform.Ui.Invoke(() =>
+            {
+                foreach (var step in steps)
+                    carousel.PanUpdated(null, step);
+            });
+            PanUpdatedEventArgs running(double x) => new PanUpdatedEventArgs(GestureStatus.Running, 1, x, 0);
+            var started = new PanUpdatedEventArgs(GestureStatus.Started, 1);
+            var completed = new PanUpdatedEventArgs(GestureStatus.Completed, 1);
+            Assert.True(Platform.Ui.Invoke(() => { carousel.addElements(items); return carousel.scrollToElement(2); }).Wait(5000));
+
+            pan(started, running(-60), running(-60), running(-60), completed);
+            Assert.Equal(2, carousel._indexElement);
+            Assert.Same(items[2], carousel.getCurrentElement());
+            Thread.Sleep(400);
+
+            pan(started, running(40), running(40), running(40), new PanUpdatedEventArgs(GestureStatus.Canceled, 1));
+            Assert.Equal(1, carousel._indexElement);
+            Thread.Sleep(400);
+
+            double dragStart = 0;
+            Platform.Ui.Invoke(() =>
+            {
+                pan(started, running(-20), completed);
+                dragStart = -items[0].TranslationX;
+                pan(started, running(-20));
+            });
+            Thread.Sleep(100);
+            pan(running(-20));
+            Assert.Equal(dragStart + 20 * 0.55 * 1.45, -items[0].TranslationX, 6);
         }
     }
 }

@@ -84,6 +84,8 @@ namespace footprint.Tests
             phone.Answer("alice");
             seen("\"alice\"");
             phone.Tap("accept");
+            seen("#MyFootPrintScore  copied");
+            phone.Tap("popup_accept");
             seen("SOCIAL INTERESTS");
             Assert.IsType<MainPage>(phone.CurrentPage);
             Assert.Equal("alice", (string)serverAccounts(Storage.getSession()).Single()["user_handle"]);
