@@ -278,23 +278,22 @@ namespace footprint
             var maxValue = getMaxValue(data, fbdata, indata);
 
             if (!data.SequenceEqual(currentData) || twActiveReload) {
-                // initialMin receives the shared maximum and initialMax receives 1. Inside
-                // createPoints these become the top and bottom of the value range.
-                createPoints(Points, data, (int)CanvasSize.Width, (int)CanvasSize.Height, _minPoint, _topPaddin, initialMax: 1, initialMin: maxValue);
+                // The value range runs from at most 1 up to at least the shared maximum.
+                createPoints(Points, data, (int)CanvasSize.Width, (int)CanvasSize.Height, _minPoint, _topPaddin, initialMin: 1, initialMax: maxValue);
                 currentData.Clear();
                 currentData.AddRange(data);
             }
 
             if (!fbdata.SequenceEqual(currentFbData) || fbActiveReload)
             {
-                createPoints(fbPoints, fbdata, (int)CanvasSize.Width, (int)CanvasSize.Height, _minPoint, _topPaddin, initialMax: 1, initialMin: maxValue);
+                createPoints(fbPoints, fbdata, (int)CanvasSize.Width, (int)CanvasSize.Height, _minPoint, _topPaddin, initialMin: 1, initialMax: maxValue);
                 currentFbData.Clear();
                 currentFbData.AddRange(fbdata);
             }
 
             if (!indata.SequenceEqual(currentInData) || inActiveReload)
             {
-                createPoints(inPoints, indata, (int)CanvasSize.Width, (int)CanvasSize.Height, _minPoint, _topPaddin, initialMax: 1, initialMin: maxValue);
+                createPoints(inPoints, indata, (int)CanvasSize.Width, (int)CanvasSize.Height, _minPoint, _topPaddin, initialMin: 1, initialMax: maxValue);
                 currentInData.Clear();
                 currentInData.AddRange(indata);
             }
@@ -405,8 +404,6 @@ namespace footprint
             SKCanvas canvas = e.Surface.Canvas;
             var width = e.Info.Width;
             var height = e.Info.Height;
-            double wR = (double)width / Width;
-            double hR = (double)height / Height;
 
             // Grid and labels are drawn first, so the lines paint over them.
             canvas.Clear(SKColors.Transparent);
@@ -469,7 +466,6 @@ namespace footprint
 
             var cs = CanvasSize;
             var _height = cs.Height / Height;
-            cs = CanvasSize;
             var _width = cs.Width / Width;
 
             List<float> stops = new List<float>();
@@ -487,7 +483,7 @@ namespace footprint
                     if (point.value > 0) dotPaint.Color = SKColor.Parse(color);
                 if (i != 0 && i != Points.Count - 1)
                 {
-                    stops.Add((float)point.point.X / width);
+                    stops.Add(point.point.X / width);
                     colors.Add(dotPaint.Color);
                 }
                 i++;
@@ -532,13 +528,11 @@ namespace footprint
 
             var cs = CanvasSize;
             var _height = cs.Height / Height;
-            cs = CanvasSize;
             var _width = cs.Width / Width;
 
             var _topPaddin = (int)Math.Round(topPaddin * _height);
             // The label baseline sits 13 layout units down, inside the top padding band.
             var _minPoint = LayoutTools._h(13) *_height;
-            LayoutTools._h(13);
 
             gridPaint.StrokeWidth = (float)(0.5 * _width);
             labelPaint.TextSize = (float)(LayoutTools._h(10) * _height);
@@ -558,7 +552,7 @@ namespace footprint
                         {
                             canvas.DrawLine(x, _topPaddin, x, height, gridPaint);
                             // Days are labelled 1, 7, 13, 19 and 25, plus 30.
-                            if ((i%6 == 1) | (i == 30)) canvas.DrawText(i.ToString(), (float)x, (float)(_minPoint), labelPaint);
+                            if ((i%6 == 1) | (i == 30)) canvas.DrawText(i.ToString(), x, (float)(_minPoint), labelPaint);
                             i++;
                         }
                     }
@@ -572,7 +566,7 @@ namespace footprint
                         if (x > 0 && x < width)
                         {
                             canvas.DrawLine(x, _topPaddin, x, height, gridPaint);
-                            canvas.DrawText(i.ToString(), (float)x, (float)(_minPoint), labelPaint);
+                            canvas.DrawText(i.ToString(), x, (float)(_minPoint), labelPaint);
                             i++;
                         }
                     }
@@ -587,7 +581,7 @@ namespace footprint
         /// right of it. The outer points sit off-screen at full height, so the stroke's ends leave
         /// the canvas. The inner pair rest at minHeight above the bottom, framing the line.
         /// </summary>
-        public void createPoints(List<MyPoint> Points, List<double> data, int maxWidth, int maxHeight, int minHeight, double topPaddingPixels = 0, double initialMax = Double.MinValue, double initialMin = Double.MaxValue)
+        public void createPoints(List<MyPoint> Points, List<double> data, int maxWidth, int maxHeight, int minHeight, double topPaddingPixels = 0, double initialMin = Double.MinValue, double initialMax = Double.MaxValue)
         {
 
             double _min = initialMin;
@@ -600,33 +594,30 @@ namespace footprint
             var lRPadding = Math.Round(LRPadding * _w);
 
             Points.Clear();
-            Points.Add(new MyPoint { point = new SKPoint(0 - (float)(_w * strokeMultiplier), (float)maxHeight), finalY = maxHeight });
-            Points.Add(new MyPoint { point = new SKPoint(0, (float)maxHeight), finalY = maxHeight - minHeight });
+            Points.Add(new MyPoint { point = new SKPoint(0 - (float)(_w * strokeMultiplier), maxHeight), finalY = maxHeight });
+            Points.Add(new MyPoint { point = new SKPoint(0, maxHeight), finalY = maxHeight - minHeight });
 
             // Data points are spread evenly between the side paddings. For example, a width of 300
             // px, padding of 15 px and 30 values give 270 / 29, about 9.3 px apart.
             float padd = (float)(maxWidth - lRPadding * 2) / count;
             float x = (int)lRPadding;
 
-            // _min ends as the largest of the start value and the data, and _max ends as the
-            // smallest of 1 and the data. The names are therefore reversed relative to their
-            // content.
             foreach (double a in data)
             {
-                _min = Math.Max(_min, a);
-                _max = Math.Min(_max, a);
+                _max = Math.Max(_max, a);
+                _min = Math.Min(_min, a);
             }
             foreach (double a in data)
             {
                 // Values map linearly from the low bound to minHeight above the bottom, and from
                 // the high bound up to the top padding. For example, with bounds 0 and 10, a value
                 // of 5 lands halfway.
-                Points.Add(new MyPoint { point = new SKPoint(x, (float)maxHeight), finalY = (float)(maxHeight - Map(a, _max, _min, minHeight, maxHeight - topPaddingPixels)), value = a });
+                Points.Add(new MyPoint { point = new SKPoint(x, maxHeight), finalY = (float)(maxHeight - Map(a, _min, _max, minHeight, maxHeight - topPaddingPixels)), value = a });
                 x += padd;
             }
 
-            Points.Add(new MyPoint { point = new SKPoint((float)maxWidth, (float)maxHeight), finalY = maxHeight - minHeight });
-            Points.Add(new MyPoint { point = new SKPoint(maxWidth + (float)(_w * strokeMultiplier), (float)maxHeight), finalY = maxHeight });
+            Points.Add(new MyPoint { point = new SKPoint(maxWidth, maxHeight), finalY = maxHeight - minHeight });
+            Points.Add(new MyPoint { point = new SKPoint(maxWidth + (float)(_w * strokeMultiplier), maxHeight), finalY = maxHeight });
         }
 
         /// <summary>

@@ -101,7 +101,7 @@ namespace footprint.Tests
                 Assert.Equal(new double[] { 1, 1, 1 }, chart.data);
 
                 var points = new System.Collections.Generic.List<MyPoint>();
-                chart.createPoints(points, new System.Collections.Generic.List<double> { 1, 3, 5 }, 300, 200, 10, 0, initialMax: 1, initialMin: 5);
+                chart.createPoints(points, new System.Collections.Generic.List<double> { 1, 3, 5 }, 300, 200, 10, 0, initialMin: 1, initialMax: 5);
                 Assert.Equal(7, points.Count);
                 Assert.Equal(new float[] { 190, 95, 0 }, points.Skip(2).Take(3).Select(p => p.finalY));
                 Assert.Equal(new float[] { 0, 150, 300 }, points.Skip(2).Take(3).Select(p => p.point.X));
