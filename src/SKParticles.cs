@@ -43,7 +43,7 @@ namespace footprint
 
             for (int x = 0; x < colorsPaleteHex.Length; x++)
             {
-                colorsPalete[x] = (SKColor)SKColor.Parse(colorsPaleteHex[x]);
+                colorsPalete[x] = SKColor.Parse(colorsPaleteHex[x]);
             }
 
             particlesPaint = new SKPaint
@@ -58,7 +58,7 @@ namespace footprint
                 Style = SKPaintStyle.Stroke
             };
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 maxXvel *= 0.7f;
                 maxYvel = 7;
@@ -66,7 +66,7 @@ namespace footprint
 
             gravitySec = gravity * frameRate;
 
-            ribbon[0] = SKPath.ParseSvgPathData("M8.47,301.2c.26-10.83,8.11-17.56,14.41-23s10-9,10.15-14c.15-5.66-4.5-10.46-9.89-16-6.39-6.6-13.64-14.07-13.22-24.87S18.25,206.17,24.61,201c6-4.86,9.69-8.07,9.88-12.75.2-5.14-4.22-9.66-9.33-14.9-6.51-6.68-13.890-14.25-13.8-25.71s7.73-18.84,14.46-25.26c5.43-5.18,10.12-9.65,10.12-15.32,0-5.93-5-10.61-10.85-16C18.19,84.66,10.36,77.39,10.5,66.2S18.65,48,25.72,41.79c6.53-5.69,10.5-9.5,10.52-14.32S32.37,19,26,13.32l-2.28-2".Replace("13.890", "13.89"));
+            ribbon[0] = SKPath.ParseSvgPathData("M8.47,301.2c.26-10.83,8.11-17.56,14.41-23s10-9,10.15-14c.15-5.66-4.5-10.46-9.89-16-6.39-6.6-13.64-14.07-13.22-24.87S18.25,206.17,24.61,201c6-4.86,9.69-8.07,9.88-12.75.2-5.14-4.22-9.66-9.33-14.9-6.51-6.68-13.89-14.25-13.8-25.71s7.73-18.84,14.46-25.26c5.43-5.18,10.12-9.65,10.12-15.32,0-5.93-5-10.61-10.85-16C18.19,84.66,10.36,77.39,10.5,66.2S18.65,48,25.72,41.79c6.53-5.69,10.5-9.5,10.52-14.32S32.37,19,26,13.32l-2.28-2");
             ribbon[1] = SKPath.ParseSvgPathData("M22.52,251.06C15.65,244.47,7.86,237,8.31,226.2s9-17.19,15.79-22.33c6.46-4.86,10.42-8.07,10.62-12.75.21-5.14-4.53-9.66-10-14.9-7-6.68-14.93-14.25-14.83-25.71s8.31-18.84,15.55-25.26c5.84-5.18,10.87-9.65,10.88-15.32,0-5.93-5.4-10.61-11.67-16C17.19,87.49,8.78,80.22,8.93,69s8.76-18.24,16.36-24.41c7-5.69,11.29-9.5,11.3-14.32s-4.15-8.52-11-14.16l-2.45-2");
             ribbon[2] = SKPath.ParseSvgPathData("M24,183.09c-6.69-6.68-14.28-14.25-14.18-25.71s7.94-18.84,14.86-25.26c5.58-5.18,10.4-9.65,10.4-15.32,0-5.93-5.17-10.61-11.16-16-7.09-6.41-15.13-13.68-15-24.87S17.3,57.66,24.57,51.5c6.71-5.69,10.79-9.5,10.81-14.32s-4-8.52-10.55-14.16l-2.34-2");
             for (int x = 0; x < ribbon.Length; x++)
@@ -105,7 +105,7 @@ namespace footprint
             double xScale = (CanvasSize.Width / Width);
             double yOffsetMin = 0.02;
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
 
                 gravity = (float)(0.15f * yScale);
@@ -143,7 +143,7 @@ namespace footprint
             }
 
             // Truncated to whole pixels.
-            ribbonPaint.StrokeWidth = (float)(int)(10 * xScale);
+            ribbonPaint.StrokeWidth = (int)(10 * xScale);
         }
 
         void startAnimation()
@@ -178,12 +178,6 @@ namespace footprint
 
             // contexto del render
             SKCanvas canvas = e.Surface.Canvas;
-
-            int xl = e.Info.Width;
-            int yl = e.Info.Height;
-
-            double xScale = (xl / Width);
-            double yScale = (yl / Height);
 
             canvas.Clear(SKColors.Transparent);
 
@@ -283,7 +277,7 @@ namespace footprint
             // Ticks are 100 ns, so 10,000,000 ticks make one second; a 33 ms gap gives about 30
             // fps. If two ticks share a timestamp, float division gives infinity and this frame's
             // gravity becomes 0.
-            framesPerSecond = 10000000 / (float)(now - lastIteration).Ticks;
+            framesPerSecond = TimeSpan.TicksPerSecond / (float)(now - lastIteration).Ticks;
             lastIteration = now;
 
             // Per-frame gravity scales with the real frame rate, keeping fall speed per second
