@@ -51,7 +51,7 @@ namespace footprint
                         loaded = true;
                         Task.Delay(600).ContinueWith(arg =>
                         {
-                            return this.FadeTo(1, 250);
+                            return this.FadeTo(1, Animations.duration);
                         });
                     }
 
@@ -66,7 +66,7 @@ namespace footprint
                         loaded = true;
                         Task.Delay(100).ContinueWith(arg =>
                         {
-                            return this.FadeTo(1, 250);
+                            return this.FadeTo(1, Animations.duration);
                         });
                     }
 

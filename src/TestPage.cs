@@ -81,7 +81,7 @@ namespace footprint
 			};
 
             LayoutTools.addChild(layout, twitterLayoutB , LayoutTools._wr(0), LayoutTools._h(40), LayoutTools._wr(100), LayoutTools._wr(40));
-            LayoutTools.addChild(layout, mychart,0, LayoutTools._h(377), LayoutTools._w(375), LayoutTools._h(290));
+            LayoutTools.addChild(layout, mychart,0, LayoutTools._h(377), LayoutTools._w(LayoutTools.widthRef), LayoutTools._h(290));
 
 			Core.addClick(box, () =>
 			{

@@ -314,7 +314,7 @@ namespace footprint.Pages
             LayoutTools.addChild(this, medalImage, LayoutTools._w(141), LayoutTools._h(186), LayoutTools._w(95), LayoutTools._h(119));
             LayoutTools.addChild(this, levelLabel, LayoutTools._w(121), LayoutTools._h(310), LayoutTools._w(135), LayoutTools._h(30));
             LayoutTools.addChild(this, footPrintLogo, LayoutTools._w(120 + 18), LayoutTools._h(270 + 100), LayoutTools._w(124.8), LayoutTools._h(240.5));
-            LayoutTools.addChild(this, chart, 0, LayoutTools._h(377), LayoutTools._w(375), LayoutTools._h(290));
+            LayoutTools.addChild(this, chart, 0, LayoutTools._h(377), LayoutTools._w(LayoutTools.widthRef), LayoutTools._h(290));
             LayoutTools.addChild(this, latestPost, LayoutTools._w(25), LayoutTools._h(468), LayoutTools._w(325), LayoutTools._h(84));
             LayoutTools.addChildFitParent(this, subscriptionView, 0, 0, 1, 1);
             LayoutTools.addChildFitParent(this, socialInterests, 0, 0, 1, 1);
@@ -492,10 +492,10 @@ namespace footprint.Pages
                 while (!connected)
                 {
                     await Core.overlayVisible(true, true);
-                    await footPrintLogo.FadeTo(0, 250);
+                    await footPrintLogo.FadeTo(0, Animations.duration);
                     resp = await APIServices.getChartData(session.fp_user_id);
                     await Core.overlayVisible(false, false);
-                    await footPrintLogo.FadeTo(1, 250);
+                    await footPrintLogo.FadeTo(1, Animations.duration);
 
                     if (resp.Item1.success && resp.Item1.data != null && resp.Item1.data?.ToObject<object>() != null)
                     {
@@ -740,8 +740,7 @@ namespace footprint.Pages
             toggleAnimation = true;
             refreshInProgress = true;
 
-            bool relaod = reload;
-            Task dataChartTask = getChartData(!reload, relaod);
+            Task dataChartTask = getChartData(!reload, reload);
 
 
             await title.ScaleTo(1, Animations.duration);

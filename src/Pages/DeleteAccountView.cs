@@ -119,7 +119,6 @@ namespace footprint.Pages
 
         void addViews()
         {
-            var pad = _w(11);
 
             this.addChild(bg, -_w(66), _h(348) - _w(505), _w(505), _w(505));
 
@@ -181,12 +180,12 @@ namespace footprint.Pages
             await Core.hideMenu(true);
             isShown = true;
             this.IsVisible = true;
-            await this.FadeTo(1, 250);
+            await this.FadeTo(1, Animations.duration);
         }
 
         public async Task closeAction()
         {
-            await this.FadeTo(0, 250);
+            await this.FadeTo(0, Animations.duration);
             // The password is cleared on every close, so it is not still there the next time the
             // dialog opens.
             passField.Text = "";

@@ -117,7 +117,6 @@ namespace footprint.Pages
 				Source = "accept_blue"
 			};
 
-			FileImageSource imageSource = new FileImageSource { File = "button_white_bg" };
 			accountOk = new FileImageSource { File = "button_white_ok" };
 			accountErr = new FileImageSource { File = "button_white_err" };
 			accountEmpty = new FileImageSource { File = "button_white_bg" };
@@ -316,7 +315,7 @@ namespace footprint.Pages
 			await Core.hideMenu(true);
 			IsVisible = true;
 			await setData();
-			await this.FadeTo(1, 250);
+			await this.FadeTo(1, Animations.duration);
 		}
 
 		private async void twitterTapHandler(object sender, System.EventArgs e)
@@ -481,7 +480,7 @@ namespace footprint.Pages
 			}
 			else
 			{
-				await this.FadeTo(0, 250);
+				await this.FadeTo(0, Animations.duration);
 				isShown = false;
 				// Marks MainPage to reload its chart only when it is the current page of the
 				// NavigationPage. The cast assumes MainPage is a NavigationPage.

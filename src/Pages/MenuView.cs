@@ -52,7 +52,7 @@ namespace footprint.Pages
                 InputTransparent = true
             };
 
-            if (Device.RuntimePlatform == "iOS")
+            if (Device.RuntimePlatform == Device.iOS)
             {
                 bgInitialW = 300;
             }
@@ -185,12 +185,12 @@ namespace footprint.Pages
                 button.TranslationY = 0;
 
 
-                Task t = bg.ScaleTo(bgFinalScale, Animations.duration, Easing.CubicIn);
+                Task bgTask = bg.ScaleTo(bgFinalScale, Animations.duration, Easing.CubicIn);
                 var bgSmallTask = smallBg.ScaleTo(1, Animations.duration, Easing.CubicIn);
                 Task bgPurpleTask = bgPurple.TranslateTo(0, 0, Animations.duration, Easing.CubicIn);
                 Task arrowTask = arrow.TranslateTo(0, 0, Animations.duration, Easing.CubicIn);
 
-                await t;
+                await bgTask;
                 await bgSmallTask;
                 await bgPurpleTask;
                 await arrowTask;

@@ -330,7 +330,7 @@ namespace footprint.Pages
             LayoutTools.addChild(this, manageSocialsAccountsButton,
                 LayoutTools._w(LayoutTools.widthRef / 2 - buttonManageWidth / 2),
                 LayoutTools._h(262),
-                LayoutTools._w(215),
+                LayoutTools._w(buttonManageWidth),
                 LayoutTools._h(40));
 
           
@@ -657,7 +657,6 @@ namespace footprint.Pages
                 // platforms go through the IMediaManager dependency service.
                 if (Device.RuntimePlatform == Device.Android)
                 {
-                    Stream result = null;
                     try
                     {
                         var fileResult = await FilePicker.PickAsync(new PickOptions
@@ -677,10 +676,9 @@ namespace footprint.Pages
                             // Both streams are rewound after the copy, so the picked stream is
                             // handed on at position 0.
                             ms.Position = stream.Position = 0;
-                            result = stream;
 
                             profileStream?.Dispose();
-                            profileStream = result;
+                            profileStream = stream;
                             // The factory runs each time the image is loaded, so it copies
                             // profileStream into a fresh MemoryStream and rewinds both to zero;
                             // that leaves profileStream at position 0 for the next load and for
@@ -998,12 +996,10 @@ namespace footprint.Pages
         private void loadData()
         {
             var session = Storage.getSession();
-            string n = session.user_name;
-            string u = session.user_email;
 
 
-            nameLable.Text = nameField.Text = n;
-            emailField.Text = u;
+            nameLable.Text = nameField.Text = session.user_name;
+            emailField.Text = session.user_email;
             profilePhoto.Source = session.avatar_url;
         }
 

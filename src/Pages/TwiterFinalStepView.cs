@@ -45,7 +45,7 @@ namespace footprint.Pages
         void addviews()
         {
             LayoutTools.addChildFitParent(this, bg, 0, 0, 1, 1);
-            LayoutTools.addChild(this, title, LayoutTools._w(0), LayoutTools._h(27), LayoutTools._w(375), LayoutTools._h(60));
+            LayoutTools.addChild(this, title, LayoutTools._w(0), LayoutTools._h(27), LayoutTools._w(LayoutTools.widthRef), LayoutTools._h(60));
             LayoutTools.addChild(this, access, LayoutTools._w(160), LayoutTools._h(162), LayoutTools._w(160), LayoutTools._h(30));
             LayoutTools.addChild(this, publish, LayoutTools._w(160), LayoutTools._h(253), LayoutTools._w(189), LayoutTools._h(30));
             LayoutTools.addChild(this, share, LayoutTools._w(160), LayoutTools._h(365), LayoutTools._w(165), LayoutTools._h(30));
