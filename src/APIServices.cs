@@ -135,7 +135,7 @@ namespace footprint
                         }
 
                         //readAsStringAsync returns the POST result as a string, since it is a JSON object it converts it to a JObject first using JsonConvert.DeserializeObject 
-                        var apiResponse = ((await (await httpClient.PostAsync(url, formData)).Content.ReadAsStringAsync()));
+                        var apiResponse = await (await httpClient.PostAsync(url, formData)).Content.ReadAsStringAsync();
 
                         // Both the whole request and the parse sit inside the try, so a body that
                         // is not valid JSON ends in the generic failure response below.

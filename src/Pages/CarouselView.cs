@@ -97,7 +97,7 @@ namespace footprint.Pages {
 
 				// Low-pass blend of the gesture's running total: 55% new reading, 45% previous, so
 				// a jump from 0 to 100 becomes 55, then 80 if it holds.
-				totalX = (totalX * 0.45 + e.TotalX * 0.55)*1;
+				totalX = totalX * 0.45 + e.TotalX * 0.55;
 
 				AfterScroll = false;
 
@@ -303,8 +303,7 @@ namespace footprint.Pages {
 			}
 
 			scrollAnimTask = new TaskCompletionSource<bool>();
-			double xxD = x - ScrollX;
-			xMove = xxD;
+			xMove = x - ScrollX;
 			initialScroll = ScrollX;
 			this.Animate(AnimationName, scrollAnim, rate: 64, length: time, easing: Easing.SinOut,
 			 finished: (val, repeat) => scrollAnimTask.TrySetResult(true));
@@ -317,14 +316,12 @@ namespace footprint.Pages {
 		/// </summary>
 		private void animScroll(double value) {
 			double xT = xMove * value;
-			int index = 0;
 			ScrollX = initialScroll + xT;
 
 			_xOffset = ScrollX;
 
 			foreach (View element in elementsList) {
 				element.TranslationX = ScrollX * -1;
-				index++;
 			}
 		}
 

@@ -212,10 +212,10 @@ namespace footprint.Pages
 
         private async Task loadData()
         {
-            var TResponse = await APIServices.getSummaryData(Storage.getSession().fp_user_id);
-            if (TResponse.Item1.success)
+            var resp = await APIServices.getSummaryData(Storage.getSession().fp_user_id);
+            if (resp.Item1.success)
             {
-                this.data = TResponse.Item1.data;
+                this.data = resp.Item1.data;
             }
         }
 
@@ -289,9 +289,9 @@ namespace footprint.Pages
         /// </summary>
         public async void dismiss(object sender, EventArgs e)
         {
-            Task t = Core.hideMenu(false);
+            Task taskMenu = Core.hideMenu(false);
             Task<bool> taskFade = this.FadeTo(0, Animations.duration);
-            await t;
+            await taskMenu;
             await taskFade;
             this.IsVisible = false;
         }

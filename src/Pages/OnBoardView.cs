@@ -412,7 +412,7 @@ namespace footprint.Pages
                         if (view is Image)
                         {
                             view.AbortAnimation("ScaleTo");
-                            await view.ScaleTo(0, (uint)Animations.duration / 2, Easing.CubicOut);
+                            await view.ScaleTo(0, Animations.duration / 2, Easing.CubicOut);
                         }
                         else
                         {

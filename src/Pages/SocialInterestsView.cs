@@ -299,9 +299,8 @@ namespace footprint.Pages
 			// Every search view starts invisible and transparent, and showSearch reveals them.
 			foreach (var view in searchViews)
 			{
-				var el = view as VisualElement;
-				el.Opacity = 0;
-				el.IsVisible = false;
+				view.Opacity = 0;
+				view.IsVisible = false;
 			}
 			searchEntry.Text = "";
 			nextButton.Opacity = 0.3;
