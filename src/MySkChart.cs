@@ -334,11 +334,11 @@ namespace footprint
         }
 
         /// <summary>
-        /// Staggers the rise of each point. With count points, point k moves during obj from
+        /// Staggers the rise of each point. With count points, point k moves during value from
         /// k*periods to 0.5 + k*periods. For example, with count 34 the step is about 0.0147, so
         /// the last point finishes at 0.5 + 34*0.0147, which is 1.0.
         /// </summary>
-        void animationAction(double obj) {
+        void animationAction(double value) {
 
             var cs = CanvasSize;
             var _canvasHeight = cs.Height;
@@ -354,28 +354,28 @@ namespace footprint
             foreach (MyPoint point in Points)
             {
                 // Y grows downward, so each point climbs from the canvas bottom up to its finalY.
-                point.point.Y = _canvasHeight - (float)MapLimit(obj, 0 + (periods) * add, 0.5 + (periods) * add, 0, _canvasHeight - point.finalY);
+                point.point.Y = _canvasHeight - (float)MapLimit(value, 0 + (periods) * add, 0.5 + (periods) * add, 0, _canvasHeight - point.finalY);
                 add++;
             }
 
             add = 1;
             foreach (MyPoint point in fbPoints) {
-                point.point.Y = _canvasHeight - (float)MapLimit(obj, 0 + (periods) * add, 0.5 + (periods) * add, 0, _canvasHeight - point.finalY);
+                point.point.Y = _canvasHeight - (float)MapLimit(value, 0 + (periods) * add, 0.5 + (periods) * add, 0, _canvasHeight - point.finalY);
                 add++;
             }
 
             add = 1;
             foreach (MyPoint point in inPoints) {
-                point.point.Y = _canvasHeight - (float)MapLimit(obj, 0 + (periods) * add, 0.5 + (periods) * add, 0, _canvasHeight - point.finalY);
+                point.point.Y = _canvasHeight - (float)MapLimit(value, 0 + (periods) * add, 0.5 + (periods) * add, 0, _canvasHeight - point.finalY);
                 add++;
             }
 
-            // Map is not clamped. The radius is zero at obj 0.8 and full at 1, and it is negative
+            // Map is not clamped. The radius is zero at value 0.8 and full at 1, and it is negative
             // before 0.8.
-            dotSize = dotFinalSize * Map(obj, 0.8, 1, 0, 1);
+            dotSize = dotFinalSize * Map(value, 0.8, 1, 0, 1);
             // Labels reach full opacity halfway through the animation. The grid peaks at 30% of
             // that opacity.
-            var opacity = (byte)(255 * MapLimit(obj, 0, 0.5, 0, 1));
+            var opacity = (byte)(255 * MapLimit(value, 0, 0.5, 0, 1));
             labelPaint.Color = labelPaint.Color.WithAlpha(opacity);
             gridPaint.Color = gridPaint.Color.WithAlpha((byte)(opacity * 0.3));
 

@@ -244,15 +244,15 @@ namespace footprint.Pages
 				return;
 
 			resetInProgress = true;
-            var task = await APIServices.resetPassword(forgotEmail.Text.Trim());
+            var resp = await APIServices.resetPassword(forgotEmail.Text.Trim());
 
-            if (task.Item1.success)
+            if (resp.Item1.success)
 			{
 				await showEmailSentLayer();
 			}
 			else
 			{
-                await Core.showPopup(task.Item1.message);
+                await Core.showPopup(resp.Item1.message);
 			}
 			// Only reached once the request and its follow-up have finished, so a second tap is
 			// ignored for that whole time.
@@ -469,13 +469,13 @@ namespace footprint.Pages
 				return;
 			}
 
-			var task = await APIServices.login(loginEmail.Text.Trim(), loginPass.Text);
+			var resp = await APIServices.login(loginEmail.Text.Trim(), loginPass.Text);
 
-			if (task.Item1 != null)
+			if (resp.Item1 != null)
 			{
 				// The session is saved and the player id registered before the social-account
 				// check, which may depend on both.
-				Storage.saveSession(task.Item1);
+				Storage.saveSession(resp.Item1);
                 Core.updatePlayerId(gb.playerId);
                 await Core.checkSocialAccounts(true);
                 // If the final-step popup was opened during the social check, MainPage waits until
@@ -489,7 +489,7 @@ namespace footprint.Pages
 			}
 			else
 			{
-                await Core.showPopup(task.Item2.message);
+                await Core.showPopup(resp.Item2.message);
 			}
 			loginInProgress = false;
 		}
@@ -745,11 +745,11 @@ namespace footprint.Pages
 				return;
 
 			signInProgress = true;
-			var task = await APIServices.createUser(signName.Text, signEmail.Text, signPass.Text);
+			var resp = await APIServices.createUser(signName.Text, signEmail.Text, signPass.Text);
 
-            if (task.Item1 != null)
+            if (resp.Item1 != null)
             {
-                Storage.saveSession(task.Item1);
+                Storage.saveSession(resp.Item1);
                 Core.updatePlayerId(gb.playerId);
                 await showLastStep();
                 if (showLastStepViewDismissed != null)
@@ -759,7 +759,7 @@ namespace footprint.Pages
             }
             else
             {
-                await Core.showPopup(task.Item2.message);
+                await Core.showPopup(resp.Item2.message);
             }
 			signInProgress = false;
         }

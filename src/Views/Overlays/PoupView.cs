@@ -11,7 +11,7 @@ namespace footprint.Views.Overlays
     public class PoupView : RelativeLayout, IDisposable
     {
         RBoxView body, footer;
-        public Image image, option1;
+        public Image image, acceptIcon;
         Label title;
         Label message;
         TaskCompletionSource<bool> result;
@@ -45,7 +45,7 @@ namespace footprint.Views.Overlays
                 image = new Image { Source = "alert_icon", IsVisible = false };
 
                 // Input passes through the accept icon to the footer below it, which owns the tap.
-                option1 = new Image { Source = "popup_accept", InputTransparent = true };
+                acceptIcon = new Image { Source = "popup_accept", InputTransparent = true };
 
                 this.Children.Add(body, Constraint.RelativeToParent(p => { return 0 - shadowThickness + marginFix; }),
                     Constraint.RelativeToParent(p => { return 0 - shadowThickness + marginFix; }),
@@ -57,7 +57,7 @@ namespace footprint.Views.Overlays
                     Constraint.RelativeToParent(p => { return p.Width; }),
                     Constraint.RelativeToParent(p => { return LayoutTools._h(44); }));
 
-                this.Children.Add(option1, Constraint.RelativeToParent(p => { return p.Width / 2 - LayoutTools._w(24) / 2; }),
+                this.Children.Add(acceptIcon, Constraint.RelativeToParent(p => { return p.Width / 2 - LayoutTools._w(24) / 2; }),
                     Constraint.RelativeToParent(p => { return p.Height - LayoutTools._h(44); }),
                     Constraint.RelativeToParent(p => { return LayoutTools._w(24); }),
                     Constraint.RelativeToParent(p => { return LayoutTools._h(44); }));
